@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using Common;
+using Dal;
+using Mode;
+using Resources;
+using Xunit;
+
+namespace QuavaZa.Tests
+{
+    [Collection("site")]
+    public class CommonTests
+    {
+        private readonly SiteFixture site;
+
+        public CommonTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void GetMsgGivesTheConfiguredTableTextOrTheKey()
+        {
+            string old = PubliConfig.Language;
+            try
+            {
+                PubliConfig.Language = "en-US";
+                Assert.Equal(StringTable.Get(32022), Language.GetMsg(StringTable.Get(31998)));
+                Assert.Equal("没有的键", Language.GetMsg("没有的键"));
+                PubliConfig.Language = "ja-JP";
+                Assert.Equal("Reload", Language.GetMsg("Common.Button.Reload"));
+                PubliConfig.Language = "zh-CN";
+                Assert.Equal("Common.Button.Reload", Language.GetMsg("Common.Button.Reload"));
+            }
+            finally
+            {
+                PubliConfig.Language = old;
+            }
+        }
+
+        private NewMultiThreadDownload Download(int aid, Func<bilibiliDownInfo, string[]> urls, string save)
+        {
+            BilibiliPInfo info = Bilibili.GetPages(aid)[0];
+            NewMultiThreadDownload down = new NewMultiThreadDownload(0, urls(Bilibili.GetDownInfo(info)), save, info.Cid, 0, info);
+            down.Start();
+            Assert.True(SiteFixture.WaitFor(() => down.IsComplete));
+            return down;
+        }
+
+        [Fact]
+        public void SmallFileIsDownloadedInChunksByteIdentical()
+        {
+            string save = Path.Combine(site.Root, "small.flv");
+            NewMultiThreadDownload down = Download(170001, d => d.Durls[0].Urls, save);
+            Assert.False(down.Error);
+            Assert.Equal(File.ReadAllBytes(site.MediaPath(170001, 1, "a.flv")), File.ReadAllBytes(save));
+        }
+
+        [Fact]
+        public void FileOverDDurlsLengthIsFetchedInPartsAndJoined()
+        {
+            int old = PubliConfig.DDurlsLength;
+            PubliConfig.DDurlsLength = 1;
+            try
+            {
+                string save = Path.Combine(site.Root, "big.mp4");
+                byte[] source = File.ReadAllBytes(site.MediaPath(170003, 1, "big.mp4"));
+                Assert.True(source.Length > 3 * 1024 * 1024);
+                NewMultiThreadDownload down = Download(170003, d => d.Durls[0].Urls, save);
+                Assert.False(down.Error);
+                Assert.Equal(source, File.ReadAllBytes(save));
+            }
+            finally
+            {
+                PubliConfig.DDurlsLength = old;
+            }
+        }
+
+        [Fact]
+        public void FailingAddressFallsBackToTheBackup()
+        {
+            string save = Path.Combine(site.Root, "backup.flv");
+            NewMultiThreadDownload down = Download(170001, d => new[] { site.BaseUrl + "media/170001/1/missing.flv", d.Durls[0].Urls[1] }, save);
+            Assert.False(down.Error);
+            Assert.Equal(File.ReadAllBytes(site.MediaPath(170001, 1, "a.flv")), File.ReadAllBytes(save));
+        }
+
+        [Fact]
+        public void NoReachableAddressSetsError()
+        {
+            NewMultiThreadDownload down = Download(170001, d => new[] { site.BaseUrl + "media/170001/1/missing.flv" }, Path.Combine(site.Root, "none.flv"));
+            Assert.True(down.Error);
+            Assert.NotEqual("", down.ErrorStr);
+        }
+
+        [Fact]
+        public void UnknownVideoHasNoPagesAndNoStreams()
+        {
+            Assert.Empty(Bilibili.GetPages(999));
+            Assert.Empty(Bilibili.GetDownInfo(new BilibiliPInfo { Av = 999, Cid = 99901 }).Durls);
+        }
+    }
+}
