@@ -41,6 +41,12 @@ class Handler(BaseHTTPRequestHandler):
     def log_message(self, *args):
         pass
 
+    def handle(self):
+        try:
+            super().handle()
+        except (BrokenPipeError, ConnectionResetError):
+            pass
+
     def send_body(self, code, body, ctype):
         self.send_response(code)
         self.send_header("Content-Type", ctype)
@@ -67,8 +73,6 @@ class Handler(BaseHTTPRequestHandler):
                 self.media(os.path.join(ROOT, *unquote(url.path).split("/")[2:]))
             else:
                 self.send_body(404, b"not found", "text/plain")
-        except (BrokenPipeError, ConnectionResetError):
-            pass
         except (KeyError, ValueError):
             self.send_body(400, b"bad request", "text/plain")
 

@@ -392,6 +392,7 @@ namespace Control
             {
                 DirPath = string.IsNullOrEmpty((this.Tag as BilibiliPInfo).dirPath) ? PubliConfig.DownloadDir : (this.Tag as BilibiliPInfo).dirPath;
                 this.Controls.Find("文件目录", true)[0].Text = DirPath;
+                this.Controls.Find("标题", true)[0].Text = NewC.GetFileName(this.Tag as BilibiliPInfo);
             }
             // An errored task is always downloaded again, even if it was marked complete.
             if (isError) isComplete = false;
@@ -684,8 +685,10 @@ namespace Control
                 // becomes "x.COVER.<AudioFormat>".
                 audioPath = audioPath.Replace(File.Extension, ".COVER." + PubliConfig.AudioFormat);
                 DownInfo.Path = audioPath;
-                long AllLength = DownloadFile(new string[] { Info.Mp3Url }, audioPath, Info.Cid);
+                // Set before the download so that its completion records the audio file as the
+                // task's path.
                 _FilePath = audioPath;
+                long AllLength = DownloadFile(new string[] { Info.Mp3Url }, audioPath, Info.Cid);
                 this.Invoke(new System.EventHandler(delegate
                 {
                     this.Controls.Find("状态", true)[0].Text = "任务完成";
@@ -773,7 +776,7 @@ namespace Control
             {
                 this.Controls.Find("状态", true)[0].Text = "正在下载弹幕..";
             }));
-            string XmlURL = string.Format("https://api.bilibili.com/x/v1/dm/list.so?oid={0}", CID);
+            string XmlURL = string.Format("{0}x/v1/dm/list.so?oid={1}", Common.PubliConfig.ApiUrl, CID);
             string xmlJson = Common.NewC.GET_HTTP(XmlURL, "", false);
             FileInfo FileInfo = new FileInfo(VideoFilePath);
             // The comment files sit next to the video with the same base name and .xml or .ass

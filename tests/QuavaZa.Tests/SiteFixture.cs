@@ -29,6 +29,9 @@ namespace QuavaZa.Tests
             Video(170003, 1, "big.mp4", "testsrc2=size=640x360", 8, "-an -c:v mpeg4 -q:v 1", "大文件", "");
             Video(170004, 1, "v.mp4", "testsrc", 1, "-c:v libx264 -c:a aac", "音频", "");
             Ffmpeg("-f lavfi -i sine=duration=1 \"" + Path.Combine(Root, "170004", "1", "a.mp3") + "\"");
+            // A stream whose address answers 404.
+            Directory.CreateDirectory(Path.Combine(Root, "170005", "1", "broken.flv"));
+            File.WriteAllText(Path.Combine(Root, "170005", "title.txt"), "坏");
 
             int port = FreePort();
             BaseUrl = string.Format("http://127.0.0.1:{0}/", port);
@@ -68,7 +71,12 @@ namespace QuavaZa.Tests
 
         public static void Ffmpeg(string args)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("ffmpeg", "-loglevel error -y " + args) { UseShellExecute = false }))
+            Run("ffmpeg", "-loglevel error -y " + args);
+        }
+
+        public static void Run(string program, string args)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(program, args) { UseShellExecute = false }))
             {
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);

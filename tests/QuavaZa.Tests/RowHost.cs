@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DSkin.Controls;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QuavaZa.Tests
+{
+    /// <summary>
+    /// A window on its own UI thread, with the nesting the main window gives the task rows: the
+    /// downloading flow panel in a tab page of a tab control whose other page holds the completed
+    /// list, named 已完成列表.
+    /// </summary>
+    public sealed class RowHost : IDisposable
+    {
+        public Form Form;
+        public DSkinFlowLayoutPanel Downloading, Completed;
+
+        public RowHost()
+        {
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                Form = new Form { Width = 1100, Height = 700 };
+                DSkinTabControl tabs = new DSkinTabControl { Dock = DockStyle.Fill };
+                DSkinTabPage downloading = new DSkinTabPage(), completed = new DSkinTabPage();
+                Downloading = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill };
+                Completed = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill, Name = "已完成列表" };
+                downloading.Controls.Add(Downloading);
+                completed.Controls.Add(Completed);
+                tabs.TabPages.Add(downloading);
+                tabs.TabPages.Add(completed);
+                Form.Controls.Add(tabs);
+                Form.Shown += (s, e) => ready.Set();
+                Application.Run(Form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            ready.WaitOne();
+        }
+
+        public T Run<T>(Func<T> work)
+        {
+            return (T)Form.Invoke(work);
+        }
+
+        public void Run(Action work)
+        {
+            Form.Invoke(work);
+        }
+
+        /// <summary>
+        /// Answers the next message box with the given caption by pressing its button, as a user
+        /// would.
+        /// </summary>
+        public static void Answer(string caption, string button)
+        {
+            Assert(SiteFixture.WaitFor(() =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption && f.Visible);
+                if (box == null) return false;
+                box.Invoke((Action)(() => All(box).OfType<Button>().First(b => b.Text == button).PerformClick()));
+                return true;
+            }, 20), "no message box " + caption);
+        }
+
+        public static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control root)
+        {
+            foreach (System.Windows.Forms.Control c in root.Controls)
+            {
+                yield return c;
+                foreach (System.Windows.Forms.Control d in All(c)) yield return d;
+            }
+        }
+
+        private static void Assert(bool ok, string message)
+        {
+            Xunit.Assert.True(ok, message);
+        }
+
+        public void Dispose()
+        {
+            // Every window a row opened lives on this UI thread; closing the host last ends it.
+            Run(() =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList()) f.Close();
+                Form.Close();
+            });
+        }
+    }
+}
