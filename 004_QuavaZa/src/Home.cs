@@ -182,18 +182,6 @@ namespace QuavaZa
                 Thread BeiSter4 = new Thread(new ThreadStart(BackgroundTask4));
                 BeiSter4.Start();
 
-                Thread BeiSter5 = new Thread(new ThreadStart(BackgroundTask5));
-                BeiSter5.Start();
-
-                Thread BeiSter6 = new Thread(new ThreadStart(BackgroundTask6));
-                BeiSter6.Start();
-
-                Thread BeiSter7 = new Thread(new ThreadStart(BackgroundTask7));
-                BeiSter7.Start();
-
-                Thread BeiSter8 = new Thread(new ThreadStart(BackgroundTask8));
-                BeiSter8.Start();
-
                 hintLabel.Top = browseButton.Top + 10;
                 searchBox.Borders.BottomColor = PubliConfig.LowProfile ? Color.White : Color.FromArgb(80, Color.White);
                 if (isLoggedIn)

@@ -18,21 +18,15 @@ namespace QuavaZa.Tests
         public Form Form;
         public DSkinFlowLayoutPanel Downloading, Completed;
 
-        public RowHost()
+        public RowHost() : this(null) { }
+
+        /// <summary>Runs the window that make gives, or the nesting above when it is null.</summary>
+        public RowHost(Func<Form> make)
         {
             ManualResetEvent ready = new ManualResetEvent(false);
             Thread ui = new Thread(() =>
             {
-                Form = new Form { Width = 1100, Height = 700 };
-                DSkinTabControl tabs = new DSkinTabControl { Dock = DockStyle.Fill };
-                DSkinTabPage downloading = new DSkinTabPage(), completed = new DSkinTabPage();
-                Downloading = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill };
-                Completed = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill, Name = "已完成列表" };
-                downloading.Controls.Add(Downloading);
-                completed.Controls.Add(Completed);
-                tabs.TabPages.Add(downloading);
-                tabs.TabPages.Add(completed);
-                Form.Controls.Add(tabs);
+                Form = make == null ? Nesting() : make();
                 Form.Shown += (s, e) => ready.Set();
                 Application.Run(Form);
             });
@@ -40,6 +34,21 @@ namespace QuavaZa.Tests
             ui.IsBackground = true;
             ui.Start();
             ready.WaitOne();
+        }
+
+        private Form Nesting()
+        {
+            Form form = new Form { Width = 1100, Height = 700 };
+            DSkinTabControl tabs = new DSkinTabControl { Dock = DockStyle.Fill };
+            DSkinTabPage downloading = new DSkinTabPage(), completed = new DSkinTabPage();
+            Downloading = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill };
+            Completed = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill, Name = "已完成列表" };
+            downloading.Controls.Add(Downloading);
+            completed.Controls.Add(Completed);
+            tabs.TabPages.Add(downloading);
+            tabs.TabPages.Add(completed);
+            form.Controls.Add(tabs);
+            return form;
         }
 
         public T Run<T>(Func<T> work)

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Common;
+using Dal;
+using Mode;
+using Xunit;
+using Row = Control.Download;
+
+namespace QuavaZa.Tests
+{
+    [Collection("site")]
+    public class HomeTests : IDisposable
+    {
+        private readonly SiteFixture site;
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "quavaza-home-" + Guid.NewGuid().ToString("N"));
+        private RowHost host;
+        private Home home;
+
+        public HomeTests(SiteFixture site)
+        {
+            this.site = site;
+            Directory.CreateDirectory(dir);
+            PubliConfig.DownloadDir = Path.Combine(dir, "Download");
+            PubliConfig.TempDir = Path.Combine(dir, "Temp");
+            PubliConfig.HistoryPath = Path.Combine(dir, "History.json");
+            PubliConfig.LoginPath = Path.Combine(dir, "User.json");
+            PubliConfig.Danmu2AssFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "danmaku2ass.py");
+            PubliConfig.NowTask = 0;
+            PubliConfig.MaxTask = 3;
+            PubliConfig.ShowLog = false;
+            PubliConfig.GetBarrage = PubliConfig.ShowDownTips = PubliConfig.PlayDownedSound = false;
+            DownListInfo.List.Clear();
+        }
+
+        private void Open()
+        {
+            host = new RowHost(() => home = new Home());
+        }
+
+        private T Field<T>(string name)
+        {
+            return (T)typeof(Home).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(home);
+        }
+
+        private T Ui<T>(Func<T> work)
+        {
+            return host.Run(work);
+        }
+
+        public void Dispose()
+        {
+            if (host != null) host.Dispose();
+        }
+
+        [Fact]
+        public void StartOpensTheWindowWithItsTextsFoldersAndUser()
+        {
+            File.WriteAllText(PubliConfig.LoginPath, "{\"Name\":\"测试用户\",\"IsVip\":true}");
+            Open();
+            Assert.Equal("S12 1.0.0", Ui(() => home.Text));
+            Assert.Equal(new[] { "S2", "S27", "S29" }, Ui(() => home.Tab_Main.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray()));
+            Assert.Equal("S6_0128", Ui(() => Field<DSkin.Controls.DSkinTextBox>("searchBox").WaterText));
+            Assert.True(Directory.Exists(PubliConfig.DownloadDir) && Directory.Exists(PubliConfig.TempDir));
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<Label>("userLabel").Text) == "测试用户"));
+            Assert.Equal("大会员", Ui(() => Field<Label>("vipLabel").Text));
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<Label>("clockLabel").Text) != "00:00:00"));
+        }
+
+        [Fact]
+        public void SavedTasksAreRestoredFinishedErroredAndPaused()
+        {
+            BilibiliPInfo info = Bilibili.GetPages(170001)[0];
+            DownListInfo.List.Add(new JJ_DownInfo { Name = "完成", Pinfo = info, isComplete = true, SubText = "任务完成" });
+            DownListInfo.List.Add(new JJ_DownInfo { Name = "暂停", Pinfo = info, SubText = "已下载" });
+            DownListInfo.List.Add(new JJ_DownInfo { Name = "错误", Pinfo = info, isError = true, SubText = "x" });
+            Open();
+            Row[] rows = Ui(() => home.Download_Downloading.Controls.OfType<Row>().ToArray());
+            Assert.Equal(new[] { "暂停", "错误" }, rows.Select(r => r.DownInfo.Name));
+            Assert.True(rows[0].isPause);
+            Assert.StartsWith("发生错误", Ui(() => rows[1].Controls.Find("状态", true)[0].Text));
+            Assert.Equal("完成", Ui(() => Field<Panel>("completedPanel").Controls.OfType<Row>().Single().DownInfo.Name));
+        }
+
+        [Fact]
+        public void HistoryIsShownAndAnEntryRemoved()
+        {
+            File.WriteAllText(PubliConfig.HistoryPath, "{\"av1|0\":\"\",\"av2|2\":\"\"}");
+            Open();
+            DSkin.Controls.DSkinListBox list = Field<DSkin.Controls.DSkinListBox>("itemListBox");
+            Assert.Equal(2, Ui(() => list.Items.Count));
+            host.Run(() =>
+            {
+                list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith("av1|0"));
+                Field<ToolStripMenuItem>("deleteItem").PerformClick();
+            });
+            Assert.Equal(new[] { "av2|2" }, JsonToDictionary.JSONToDictionary(File.ReadAllText(PubliConfig.HistoryPath)).Keys);
+            Assert.Equal(1, Ui(() => list.Items.Count));
+        }
+
+        [Fact]
+        public void MissingHistoryFileShowsNoHistory()
+        {
+            Open();
+            Assert.Equal(0, Ui(() => Field<DSkin.Controls.DSkinListBox>("itemListBox").Items.Count));
+        }
+
+        [Fact]
+        public void DebugLogBoxShowsTheLogWhenShowLog()
+        {
+            PubliConfig.ShowLog = true;
+            Open();
+            NewC.SetLog(1, 2, 0, "日志测试");
+            Assert.True(Ui(() => Field<TextBox>("debugTextBox").Visible));
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<TextBox>("debugTextBox").Text).Contains("日志测试")));
+        }
+
+        [Fact]
+        public void DutiesOpenTheClickedPageAndStartAWaitingRow()
+        {
+            Open();
+            PubliConfig.MaxTask = 0;
+            Row row = Ui(() =>
+            {
+                Row r = new Row { Tag = Bilibili.GetPages(170001)[0], Width = 1000 };
+                home.Download_Downloading.Controls.Add(r);
+                r.Start();
+                return r;
+            });
+            Assert.True(row.isWait);
+            PubliConfig.MaxTask = 3;
+            Assert.True(SiteFixture.WaitFor(() => !row.isWait));
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => row.Parent == Field<Panel>("completedPanel"))));
+
+            // The title click sets the page; a duty takes it and hands it to the shell.
+            host.Run(() => row.Controls.Find("标题", true)[0].GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(row.Controls.Find("标题", true)[0], new object[] { EventArgs.Empty }));
+            Assert.True(SiteFixture.WaitFor(() => PubliConfig.OpenUrl == ""));
+        }
+
+        [Fact]
+        public void HeaderDoubleClickRestoresAndHelpShowsTheMessageDialog()
+        {
+            Open();
+            host.Run(() => home.WindowState = FormWindowState.Maximized);
+            host.Run(() => typeof(System.Windows.Forms.Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Panel>("headerPanel"), new object[] { EventArgs.Empty }));
+            Assert.Equal(FormWindowState.Normal, Ui(() => home.WindowState));
+            host.Form.BeginInvoke((Action)(() => typeof(System.Windows.Forms.Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Label>("helpLabel"), new object[] { EventArgs.Empty })));
+            RowHost.Answer("提示", "OK");
+        }
+    }
+}
