@@ -11,7 +11,7 @@ namespace Common
     /// </summary>
     public static class PubliConfig
     {
-        public static readonly string ConfigPath = Path.Combine(Application.StartupPath, "Config.json");
+        public static string ConfigPath = Path.Combine(Application.StartupPath, "Config.json");
         private static readonly JObject Settings = File.Exists(ConfigPath) ? JObject.Parse(File.ReadAllText(ConfigPath)) : new JObject();
 
         #region 设置

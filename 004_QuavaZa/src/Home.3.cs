@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Common;
@@ -23,9 +24,81 @@ namespace QuavaZa
             using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
             {
                 autoStartCheckBox.Tag = 1;
-                autoStartCheckBox.Checked = run != null && run.GetValue(Application.ExecutablePath) != null;
+                autoStartCheckBox.Checked = run != null && (run.GetValue(Application.ExecutablePath) as string) == " -mini";
                 autoStartCheckBox.Tag = null;
             }
+            isInitialized = true;
+        }
+
+        /// <summary>
+        /// 搜索框回车: 文本中的av号的每个分P加为一个下载任务
+        /// </summary>
+        private void SearchKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode != Keys.Enter) return;
+            e.SuppressKeyPress = true;
+            string text = searchBox.Text.Trim();
+            Match av = Regex.Match(text, @"^(\d+)$|av(\d+)", RegexOptions.IgnoreCase);
+            if (!av.Success)
+            {
+                searchHintLabel.Text = Language.GetMsg("没有找到av号");
+                return;
+            }
+            List<Mode.BilibiliPInfo> pages;
+            try
+            {
+                pages = Dal.Bilibili.GetPages(int.Parse(av.Groups[1].Success ? av.Groups[1].Value : av.Groups[2].Value));
+            }
+            catch (Exception ex)
+            {
+                LogError(ex.Message, "SearchKeyDown", false);
+                pages = new List<Mode.BilibiliPInfo>();
+            }
+            if (pages.Count == 0)
+            {
+                searchHintLabel.Text = Language.GetMsg("找不到这个视频");
+                return;
+            }
+            int type = downloadModeCheckBox.Checked ? 2 : 0;
+            foreach (Mode.BilibiliPInfo page in pages)
+            {
+                Mode.bilibiliDownInfo streams = Dal.Bilibili.GetDownInfo(page);
+                page.IsMp4 = streams.IsMp4;
+                page.Type = type;
+                page.Mp3Url = type == 2 ? streams.AudioUrl : "";
+                Download row = new Download { Tag = page, Width = PublicVar.Download_Complete_Width - 25 };
+                Download_Downloading.Controls.Add(row);
+                row.Start();
+            }
+            AddHistory(type, text);
+            searchHintLabel.Text = "";
+            searchBox.Text = "";
+        }
+
+        /// <summary>
+        /// 限速选项更改: KB/s 换算为 MiB/s, 并存入设置文件
+        /// </summary>
+        private void SpeedLimitChanged(object sender, EventArgs e)
+        {
+            if (!isInitialized) return;
+            double kb;
+            if (!double.TryParse(speedTextBox.Text, out kb))
+            {
+                hintLabel.Text = Language.GetMsg("限速请输入数字");
+                return;
+            }
+            hintLabel.Text = "";
+            PubliConfig.NewMaxSpeed = speedCheckBox.Checked ? (float)kb / 1024 : 0;
+            PubliConfig.Save("SpeedLimit", PubliConfig.SpeedLimit = speedCheckBox.Checked);
+            PubliConfig.Save("SpeedKB", PubliConfig.SpeedKB = speedTextBox.Text);
+        }
+
+        /// <summary>
+        /// 开机启动选项被用户更改; 传入点击前的状态
+        /// </summary>
+        private void AutoStartChanged(object sender, EventArgs e)
+        {
+            if (autoStartCheckBox.Tag == null) SetAutoStart(!autoStartCheckBox.Checked);
         }
 
         /// <summary>

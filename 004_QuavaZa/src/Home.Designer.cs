@@ -22,6 +22,7 @@ namespace QuavaZa
             this.Tab_Home = new DSkinTabPage();
             this.searchBox = new DSkinTextBox { Width = 500 };
             this.searchHintLabel = Label(0, 0);
+            this.searchHintLabel.Left = 20;
             this.searchHintLabel.ForeColor = Color.OrangeRed;
             this.itemListBox = new DSkinListBox();
             this.deleteItem = new ToolStripMenuItem("删除");
@@ -94,6 +95,10 @@ namespace QuavaZa
             this.deleteItem.Click += new System.EventHandler(this.RemoveSelectedItem);
             this.helpLabel.Click += new System.EventHandler(this.ShowMessageDialog);
             this.headerPanel.DoubleClick += new System.EventHandler(this.OnMaximizeRestoreClick);
+            this.searchBox.KeyDown += new KeyEventHandler(this.SearchKeyDown);
+            this.speedCheckBox.CheckedChanged += new System.EventHandler(this.SpeedLimitChanged);
+            this.speedTextBox.TextChanged += new System.EventHandler(this.SpeedLimitChanged);
+            this.autoStartCheckBox.CheckedChanged += new System.EventHandler(this.AutoStartChanged);
         }
 
         private static DSkinLabel Label(int left, int top)

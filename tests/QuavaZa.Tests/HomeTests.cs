@@ -28,6 +28,7 @@ namespace QuavaZa.Tests
             PubliConfig.TempDir = Path.Combine(dir, "Temp");
             PubliConfig.HistoryPath = Path.Combine(dir, "History.json");
             PubliConfig.LoginPath = Path.Combine(dir, "User.json");
+            PubliConfig.ConfigPath = Path.Combine(dir, "Config.json");
             PubliConfig.Danmu2AssFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "danmaku2ass.py");
             PubliConfig.NowTask = 0;
             PubliConfig.MaxTask = 3;
@@ -149,6 +150,103 @@ namespace QuavaZa.Tests
             Assert.Equal(FormWindowState.Normal, Ui(() => home.WindowState));
             host.Form.BeginInvoke((Action)(() => typeof(System.Windows.Forms.Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Label>("helpLabel"), new object[] { EventArgs.Empty })));
             RowHost.Answer("提示", "OK");
+        }
+
+        private Row[] Search(string text, bool audio = false)
+        {
+            return Ui(() =>
+            {
+                Field<CheckBox>("downloadModeCheckBox").Checked = audio;
+                TextBox box = Field<TextBox>("searchBox");
+                box.Text = text;
+                typeof(System.Windows.Forms.Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+                return home.Download_Downloading.Controls.OfType<Row>().ToArray();
+            });
+        }
+
+        private Dictionary<string, string> History()
+        {
+            return JsonToDictionary.JSONToDictionary(File.ReadAllText(PubliConfig.HistoryPath));
+        }
+
+        [Fact]
+        public void SearchAddsARowPerPageAndStartsThem()
+        {
+            Open();
+            Row[] rows = Search("av170001");
+            Assert.Equal(new[] { 1, 2 }, rows.Select(r => ((BilibiliPInfo)r.Tag).P));
+            Assert.Equal(new[] { false, true }, rows.Select(r => ((BilibiliPInfo)r.Tag).IsMp4));
+            Assert.All(rows, r => Assert.Equal(17000100 + ((BilibiliPInfo)r.Tag).P, ((BilibiliPInfo)r.Tag).Cid));
+            Assert.Equal("标题", ((BilibiliPInfo)rows[0].Tag).Name);
+            Assert.Equal("第二P", ((BilibiliPInfo)rows[1].Tag).PName);
+            Assert.All(rows, r => Assert.False(r.isPause));
+            Assert.Contains("av170001|0", History().Keys);
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<Panel>("completedPanel").Controls.Count) == 2));
+        }
+
+        [Fact]
+        public void SearchOfALinkInAudioModeAddsAnAudioRow()
+        {
+            Open();
+            Row row = Search("https://www.bilibili.com/video/av170004/?p=1", true).Single();
+            BilibiliPInfo info = (BilibiliPInfo)row.Tag;
+            Assert.Equal(2, info.Type);
+            Assert.EndsWith("/media/170004/1/a.mp3", info.Mp3Url);
+            Assert.Contains("https://www.bilibili.com/video/av170004/?p=1|2", History().Keys);
+        }
+
+        [Fact]
+        public void SearchWithoutAKnownAvNumberShowsAHintAndAddsNothing()
+        {
+            Open();
+            foreach (string text in new[] { "", "没有号码", "av999" })
+            {
+                Assert.Empty(Search(text));
+                Assert.NotEqual("", Ui(() => Field<Label>("searchHintLabel").Text));
+                host.Run(() => Field<Label>("searchHintLabel").Text = "");
+            }
+            Assert.False(File.Exists(PubliConfig.HistoryPath));
+        }
+
+        [Fact]
+        public void SpeedLimitIsAppliedAndKeptInTheSettingsFile()
+        {
+            Open();
+            host.Run(() =>
+            {
+                Field<TextBox>("speedTextBox").Text = "512";
+                Field<CheckBox>("speedCheckBox").Checked = true;
+            });
+            Assert.Equal(0.5f, PubliConfig.NewMaxSpeed);
+            Assert.Contains("\"SpeedKB\": \"512\"", File.ReadAllText(PubliConfig.ConfigPath));
+            host.Run(() => Field<TextBox>("speedTextBox").Text = "快");
+            Assert.Equal(0.5f, PubliConfig.NewMaxSpeed);
+            Assert.NotEqual("", Ui(() => Field<Label>("hintLabel").Text));
+            host.Run(() => Field<CheckBox>("speedCheckBox").Checked = false);
+            host.Run(() => Field<TextBox>("speedTextBox").Text = "512");
+            Assert.Equal(0f, PubliConfig.NewMaxSpeed);
+            Assert.Contains("\"SpeedLimit\": false", File.ReadAllText(PubliConfig.ConfigPath));
+            PubliConfig.NewMaxSpeed = 0;
+        }
+
+        [Fact]
+        public void StartWithSystemWritesTheRunKeyOrPutsTheBoxBack()
+        {
+            Open();
+            CheckBox box = Field<CheckBox>("autoStartCheckBox");
+            bool before = Ui(() => box.Checked);
+            host.Form.BeginInvoke((Action)(() => box.Checked = !before));
+            RowHost.Answer("S6_0006", "No");
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => box.Checked) == before));
+
+            host.Form.BeginInvoke((Action)(() => box.Checked = !before));
+            RowHost.Answer("S6_0006", "Yes");
+            RowHost.Answer("", "OK");
+            using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            {
+                Assert.Equal(before ? "" : " -mini", run.GetValue(Application.ExecutablePath));
+            }
+            Assert.Equal(!before, Ui(() => box.Checked));
         }
     }
 }
