@@ -297,7 +297,7 @@ namespace Common
                             // downloaded again.
                             if (File.Exists(fullPath) && new FileInfo(fullPath).Length == (averages[1] - averages[0]))
                             {
-                                downloadSize += (averages[1] - averages[0] + 1);
+                                downloadSize += (averages[1] - averages[0]);
                                 break;
                             }
 
@@ -445,7 +445,6 @@ namespace Common
                     if (file.Exists && file.Length == range[1] - range[0] + 1)
                     {
                         IsOK = true;
-                        downloadSize += file.Length;
                         break;
                     }
 
@@ -523,7 +522,8 @@ namespace Common
                     FileNeedDelete.Add(TempDATA.FilePath);
                     if (IsOK)
                     {
-                        downloadSize += (range[1] - range[0]);
+                        // Each chunk, fetched or kept, counts its inclusive length once, here.
+                        downloadSize += (range[1] - range[0] + 1);
                         if (nowDuOK > 0) nowDuOK--;
                         // The lock covers only the increment. The comparison with threadNum below
                         // reads the count outside the lock.

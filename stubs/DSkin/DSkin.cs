@@ -65,7 +65,7 @@ namespace DSkin.Controls
         protected override void OnPaint(PaintEventArgs e) { base.OnPaint(e); Borders.Draw(e.Graphics); }
     }
 
-    public class DSkinLabel : Label { }
+    public class DSkinLabel : Label { public DSkinLabel() { AutoSize = true; } }
     public class DSkinPictureBox : PictureBox { }
     public class DSkinButton : Button { }
     public class DSkinCheckBox : CheckBox { }

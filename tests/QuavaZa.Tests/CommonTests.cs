@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Common;
 using Dal;
 using Mode;
@@ -54,6 +55,20 @@ namespace QuavaZa.Tests
             NewMultiThreadDownload down = Download(170001, d => d.Durls[0].Urls, save);
             Assert.False(down.Error);
             Assert.Equal(File.ReadAllBytes(site.MediaPath(170001, 1, "a.flv")), File.ReadAllBytes(save));
+            Assert.Equal(down.FileSize, down.DownloadSize);
+        }
+
+        [Fact]
+        public void ResumedDownloadKeepsACompleteChunkAndCountsItOnce()
+        {
+            string save = Path.Combine(site.Root, "resumed.mp4");
+            byte[] source = File.ReadAllBytes(site.MediaPath(170003, 1, "big.mp4"));
+            string chunk = Path.Combine(System.Windows.Forms.Application.StartupPath, "TempVideos", "resumed.mp4_HSDU_0");
+            Directory.CreateDirectory(Path.GetDirectoryName(chunk));
+            File.WriteAllBytes(chunk, new ArraySegment<byte>(source, 0, source.Length / 2).ToArray());
+            NewMultiThreadDownload down = Download(170003, d => d.Durls[0].Urls, save);
+            Assert.Equal(source, File.ReadAllBytes(save));
+            Assert.Equal(down.FileSize, down.DownloadSize);
         }
 
         [Fact]

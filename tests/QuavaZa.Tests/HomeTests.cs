@@ -242,9 +242,10 @@ namespace QuavaZa.Tests
             host.Form.BeginInvoke((Action)(() => box.Checked = !before));
             RowHost.Answer("S6_0006", "Yes");
             RowHost.Answer("", "OK");
-            using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true))
             {
                 Assert.Equal(before ? "" : " -mini", run.GetValue(Application.ExecutablePath));
+                run.DeleteValue(Application.ExecutablePath);
             }
             Assert.Equal(!before, Ui(() => box.Checked));
         }
