@@ -20,15 +20,12 @@ namespace Microsoft.WindowsAPICodePack.Taskbar
 {
     public enum TaskbarProgressBarState { NoProgress, Indeterminate, Normal, Error, Paused }
 
-    /// <summary>Holds the progress the program last gave the taskbar button.</summary>
+    /// <summary>The taskbar button's progress; only reached on Windows 7 or later, where the shell draws it.</summary>
     public class TaskbarManager
     {
         public static readonly TaskbarManager Instance = new TaskbarManager();
-        public TaskbarProgressBarState State { get; private set; }
-        public int Value { get; private set; }
-        public int Maximum { get; private set; }
 
-        public void SetProgressState(TaskbarProgressBarState state) { State = state; }
-        public void SetProgressValue(int currentValue, int maximumValue) { Value = currentValue; Maximum = maximumValue; }
+        public void SetProgressState(TaskbarProgressBarState state) { }
+        public void SetProgressValue(int currentValue, int maximumValue) { }
     }
 }
