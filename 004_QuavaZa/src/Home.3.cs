@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -164,7 +166,7 @@ namespace QuavaZa
             try
             {
                 currentUser = Dal.bi.User.Load();
-                this.Invoke(new MethodInvoker(delegate
+                this.BeginInvoke(new MethodInvoker(delegate
                 {
                     userLabel.Text = currentUser.Name;
                     vipLabel.Text = Language.GetMsg(currentUser.IsVip ? "大会员" : "普通会员");
@@ -180,7 +182,7 @@ namespace QuavaZa
         /// <summary>
         /// 每秒在窗口线程上做一次, 直到窗口关闭
         /// </summary>
-        private void EverySecond(Action duty)
+        private void EverySecond(Action duty, [CallerMemberName] string place = null)
         {
             while (!IsDisposed)
             {
@@ -190,7 +192,7 @@ namespace QuavaZa
                 }
                 catch (Exception e)
                 {
-                    if (!IsDisposed) LogError(e.Message, duty.Method.Name, false);
+                    if (!IsDisposed) LogError((e is TargetInvocationException ? e.InnerException : e).Message, place, false);
                 }
                 Thread.Sleep(1000);
             }

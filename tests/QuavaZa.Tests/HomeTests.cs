@@ -61,6 +61,7 @@ namespace QuavaZa.Tests
         public void StartOpensTheWindowWithItsTextsFoldersAndUser()
         {
             File.WriteAllText(PubliConfig.LoginPath, "{\"Name\":\"测试用户\",\"IsVip\":true}");
+            DownListInfo.List.Add(new JJ_DownInfo { Name = "完成", Pinfo = Bilibili.GetPages(170001)[0], isComplete = true, SubText = "任务完成" });
             Open();
             Assert.Equal("S12 1.0.0", Ui(() => home.Text));
             Assert.Equal(new[] { "S2", "S27", "S29" }, Ui(() => home.Tab_Main.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray()));
@@ -68,6 +69,7 @@ namespace QuavaZa.Tests
             Assert.True(Directory.Exists(PubliConfig.DownloadDir) && Directory.Exists(PubliConfig.TempDir));
             Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<Label>("userLabel").Text) == "测试用户"));
             Assert.Equal("大会员", Ui(() => Field<Label>("vipLabel").Text));
+            Assert.True(Ui(() => Field<Label>("vipLabel").Right <= Field<Label>("userLabel").Left && Field<Label>("userLabel").Right <= Field<Label>("clockLabel").Left));
             Assert.True(SiteFixture.WaitFor(() => Ui(() => Field<Label>("clockLabel").Text) != "00:00:00"));
         }
 
