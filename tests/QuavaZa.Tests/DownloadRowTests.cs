@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Common;
 using Dal;
@@ -62,11 +61,6 @@ namespace QuavaZa.Tests
         private void WaitCompleted(Row row)
         {
             Assert.True(SiteFixture.WaitFor(() => host.Run(() => row.Parent == host.Completed)), Status(row));
-        }
-
-        private static void Raise(System.Windows.Forms.Control target, string method, EventArgs e)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { e });
         }
 
         private static string VideoPath(string ext, int av = 170001, int page = 1, string name = "标题", string part = "第一P")
@@ -197,7 +191,7 @@ namespace QuavaZa.Tests
         {
             Row row = Start(170001, 1, false);
             WaitCompleted(row);
-            host.Run(() => Raise(row.Controls.Find("标题", true)[0], "OnClick", EventArgs.Empty));
+            host.Run(() => RowHost.Raise(row.Controls.Find("标题", true)[0], "OnClick", EventArgs.Empty));
             Assert.Equal("https://www.bilibili.com/video/av170001", PubliConfig.OpenUrl);
 
             // The shell opens the finished file; an executable file shows that it was handed on.
@@ -205,7 +199,7 @@ namespace QuavaZa.Tests
             row.DownInfo.Path = Path.Combine(dir, "open.sh");
             File.WriteAllText(row.DownInfo.Path, "#!/bin/sh\ntouch '" + marker + "'\n");
             SiteFixture.Run("chmod", "+x \"" + row.DownInfo.Path + "\"");
-            host.Run(() => Raise(row, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
+            host.Run(() => RowHost.Raise(row, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
             Assert.True(SiteFixture.WaitFor(() => File.Exists(marker)));
         }
 

@@ -139,7 +139,7 @@ namespace QuavaZa.Tests
             Assert.True(SiteFixture.WaitFor(() => Ui(() => row.Parent == Field<Panel>("completedPanel"))));
 
             // The title click sets the page; a duty takes it and hands it to the shell.
-            host.Run(() => row.Controls.Find("标题", true)[0].GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(row.Controls.Find("标题", true)[0], new object[] { EventArgs.Empty }));
+            host.Run(() => RowHost.Raise(row.Controls.Find("标题", true)[0], "OnClick", EventArgs.Empty));
             Assert.True(SiteFixture.WaitFor(() => PubliConfig.OpenUrl == ""));
         }
 
@@ -148,9 +148,9 @@ namespace QuavaZa.Tests
         {
             Open();
             host.Run(() => home.WindowState = FormWindowState.Maximized);
-            host.Run(() => typeof(System.Windows.Forms.Control).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Panel>("headerPanel"), new object[] { EventArgs.Empty }));
+            host.Run(() => RowHost.Raise(Field<Panel>("headerPanel"), "OnDoubleClick", EventArgs.Empty));
             Assert.Equal(FormWindowState.Normal, Ui(() => home.WindowState));
-            host.Form.BeginInvoke((Action)(() => typeof(System.Windows.Forms.Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Label>("helpLabel"), new object[] { EventArgs.Empty })));
+            host.Form.BeginInvoke((Action)(() => RowHost.Raise(Field<Label>("helpLabel"), "OnClick", EventArgs.Empty)));
             RowHost.Answer("提示", "OK");
         }
 
@@ -161,7 +161,7 @@ namespace QuavaZa.Tests
                 Field<CheckBox>("downloadModeCheckBox").Checked = audio;
                 TextBox box = Field<TextBox>("searchBox");
                 box.Text = text;
-                typeof(System.Windows.Forms.Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+                RowHost.Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
                 return home.Download_Downloading.Controls.OfType<Row>().ToArray();
             });
         }

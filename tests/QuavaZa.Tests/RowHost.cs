@@ -76,6 +76,12 @@ namespace QuavaZa.Tests
             }, 20), "no message box " + caption);
         }
 
+        /// <summary>Raises a control's event through its protected On... method, as the input would.</summary>
+        public static void Raise(System.Windows.Forms.Control target, string method, EventArgs e)
+        {
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, new object[] { e });
+        }
+
         public static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control root)
         {
             foreach (System.Windows.Forms.Control c in root.Controls)
