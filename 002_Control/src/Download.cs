@@ -304,18 +304,8 @@ namespace Control
             {
                 if (MessageBox.Show("你确定要删除当前任务?", "询问", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1) != DialogResult.OK) return;
             }
-            // Only a running task holds a slot in the task counter; waiting and paused tasks never
-            // incremented it.
-            if (!isWait && !isPause)
-            {
-                if (Common.PubliConfig.NowTask > 0)
-                {
-                    lock (Common.PubliConfig.NowTask_lock)
-                    {
-                        Common.PubliConfig.NowTask--;
-                    }
-                }
-            }
+            // A running task's slot is freed by its download thread once it sees the pause flag
+            // set below; waiting and paused tasks hold none.
             (sender as DSkinPictureBox).Visible = false;
             isPause = true;
             isWait = false;
@@ -619,6 +609,8 @@ namespace Control
 
                         isComplete = true;
                         this.DownInfo.isComplete = true;
+                        // Saved here: the status may already read 任务完成, and then no change saves it.
+                        Common.DownListInfo.Set(DownInfo);//保存任务列表
                         MainThreadAction Done = new MainThreadAction(delegate
                         {
                             AllCompeted();
@@ -646,22 +638,22 @@ namespace Control
                     DownloadFile(PlayInfo.Durls[0].Urls, DownloadAudio ? WhitAssPath : this.FilePath, Info.Cid);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                // A running task shows why it stopped; a paused, deleted or closed one ends quietly.
+                if (!isPause && !IsDisposed)
+                {
+                    isPause = true;
+                    Error(ex.Message);
+                }
             }
             finally
             {
                 this.SetLog("关闭任务中..");
-                // The count is checked outside the lock, so it is only decremented while positive
-                // but the check and decrement are not atomic.
-                if (Common.PubliConfig.NowTask > 0)
+                // The count is checked and decremented under the lock, so it never goes below 0.
+                lock (Common.PubliConfig.NowTask_lock)
                 {
-
-                    lock (Common.PubliConfig.NowTask_lock)
-                    {
-                        Common.PubliConfig.NowTask--;
-                    }
+                    if (Common.PubliConfig.NowTask > 0) Common.PubliConfig.NowTask--;
                 }
 
             }
@@ -689,18 +681,16 @@ namespace Control
                 // task's path.
                 _FilePath = audioPath;
                 long AllLength = DownloadFile(new string[] { Info.Mp3Url }, audioPath, Info.Cid);
-                this.Invoke(new System.EventHandler(delegate
+                // A paused or failed download keeps its own status.
+                if (isComplete) this.Invoke(new System.EventHandler(delegate
                 {
                     this.Controls.Find("状态", true)[0].Text = "任务完成";
                 }));
                 // This branch frees its own slot because it does not go through DowmFile, which
                 // frees it for the fallback branch.
-                if (Common.PubliConfig.NowTask > 0)
+                lock (Common.PubliConfig.NowTask_lock)
                 {
-                    lock (Common.PubliConfig.NowTask_lock)
-                    {
-                        Common.PubliConfig.NowTask--;
-                    }
+                    if (Common.PubliConfig.NowTask > 0) Common.PubliConfig.NowTask--;
                 }
             }
             else
@@ -796,12 +786,14 @@ namespace Control
         {
             try
             {
-                Process process = new Process();
-                process.StartInfo.FileName = Common.PubliConfig.Danmu2AssFilePath;
-                process.StartInfo.Arguments = string.Format("\"{0}\"", XmlPath);
-                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.Start();
-                process.WaitForExit();
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = Common.PubliConfig.Danmu2AssFilePath;
+                    process.StartInfo.Arguments = string.Format("\"{0}\"", XmlPath);
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Start();
+                    process.WaitForExit();
+                }
             }
             catch { }
         }
@@ -848,8 +840,19 @@ namespace Control
                 {
                     Info.Provinces = Common.PinYinConverter.Get("北京");
                 }
-                isPause = false;
-                ParameterizedThreadStart DThreadStart = new ParameterizedThreadStart(DowmFile);
+                // The failed run stops on its pause flag and frees its slot; the retry waits for it
+                // to end, then takes a slot of its own.
+                Thread Failed = DownThread;
+                ParameterizedThreadStart DThreadStart = new ParameterizedThreadStart(delegate (object o)
+                {
+                    Failed.Join();
+                    isPause = false;
+                    lock (Common.PubliConfig.NowTask_lock)
+                    {
+                        Common.PubliConfig.NowTask++;
+                    }
+                    DowmFile(o);
+                });
                 DownThread = new Thread(DThreadStart);
                 DownThread.Start(this.Tag);
             }
@@ -913,7 +916,7 @@ namespace Control
                         if (MaxDurls == 0)
                             SetProgress(Convert.ToDouble(Progress));
                         else
-                            SetProgress((100 / MaxDurls) * (Now - 1) + Convert.ToDouble((100 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                            SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
                         Uninstall();
                         SetLog("  (已暂停)");
                     });
@@ -953,7 +956,7 @@ namespace Control
                             if (MaxDurls == 0)
                                 SetProgress(Convert.ToDouble(Progress));
                             else
-                                SetProgress((100 / MaxDurls) * (Now - 1) + Convert.ToDouble((100 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                                SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
                             // Updated only when FileSize is known, so the first tick with a size
                             // reports the whole downloaded amount as one second's speed.
                             LastLength = NowLength;
@@ -1003,7 +1006,7 @@ namespace Control
                             if (MaxDurls == 0)
                                 SetProgress(Convert.ToDouble(Progress));
                             else
-                                SetProgress((100 / MaxDurls) * (Now - 1) + Convert.ToDouble((100 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                                SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
                             if (this.isPause)
                             {
                                 (this.Controls.Find("暂停图标", true)[0] as DSkinPictureBox).Image = Properties.Resources.p;

@@ -91,11 +91,14 @@ namespace QuavaZa.Tests
         [Fact]
         public void SegmentedVideoIsJoinedAndItsPartsDeleted()
         {
+            PubliConfig.GetBarrage = true;
             Row row = Start(170002, 1, false);
             WaitCompleted(row);
             string path = VideoPath("flv", 170002, 1, "分段", "P1");
             Assert.True(new FileInfo(path).Length > new FileInfo(site.MediaPath(170002, 1, "1.flv")).Length);
             Assert.Empty(Directory.GetFiles(PubliConfig.TempDir, "17000201_*"));
+            // Saved as finished, so the next start puts it in the completed list.
+            Assert.True(Newtonsoft.Json.JsonConvert.DeserializeObject<JJ_DownInfo[]>(File.ReadAllText(PubliConfig.TaskListPath))[DownListInfo.List.IndexOf(row.DownInfo)].isComplete);
         }
 
         [Fact]
@@ -167,6 +170,23 @@ namespace QuavaZa.Tests
         }
 
         [Fact]
+        public void DeletingARunningRowFreesOnlyItsOwnSlot()
+        {
+            PubliConfig.NewMaxSpeed = 0.2f;
+            Row kept = Start(170003, 1, true);
+            Row deleted = Start(170006, 1, true);
+            Assert.Equal(2, PubliConfig.NowTask);
+            host.Form.BeginInvoke((Action)(() => deleted.DelDownloadingTask(deleted.Controls.Find("删除图标", true)[0], new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0))));
+            RowHost.Answer("询问", "OK");
+            Assert.True(SiteFixture.WaitFor(() => deleted.IsDisposed));
+            SiteFixture.WaitFor(() => PubliConfig.NowTask != 1, 2);
+            Assert.Equal(1, PubliConfig.NowTask);
+            Assert.False(kept.isPause || kept.isComplete);
+            host.Run(() => kept.PauseOrStart(null, null));
+            Assert.True(SiteFixture.WaitFor(() => PubliConfig.NowTask == 0));
+        }
+
+        [Fact]
         public void InitOfSavedEntriesMovesFinishedOnesAndPausesTheOthers()
         {
             BilibiliPInfo info = Bilibili.GetPages(170001)[0];
@@ -216,6 +236,23 @@ namespace QuavaZa.Tests
             RowHost.Answer("错误", "OK");
             Assert.True(row.isPause);
             Assert.StartsWith("发生错误", Status(row));
+        }
+
+        [Fact]
+        public void MergeThatCannotRunShowsTheError()
+        {
+            string ffmpeg = PubliConfig.FfmpegPath;
+            PubliConfig.FfmpegPath = Path.Combine(dir, "no-ffmpeg");
+            try
+            {
+                Row row = Start(170002, 1, false);
+                Assert.True(SiteFixture.WaitFor(() => Status(row).StartsWith("发生错误")), Status(row));
+                Assert.True(row.isPause);
+            }
+            finally
+            {
+                PubliConfig.FfmpegPath = ffmpeg;
+            }
         }
 
         [Fact]

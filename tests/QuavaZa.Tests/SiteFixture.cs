@@ -27,6 +27,9 @@ namespace QuavaZa.Tests
             Video(170002, 1, "1.flv", "testsrc", 1, "-c:v libx264 -c:a aac -f flv", "分段", "");
             Video(170002, 1, "2.flv", "testsrc2", 1, "-c:v libx264 -c:a aac -f flv", "分段", "");
             Video(170003, 1, "big.mp4", "testsrc2=size=640x360", 8, "-an -c:v mpeg4 -q:v 1", "大文件", "");
+            Directory.CreateDirectory(Path.Combine(Root, "170006", "1"));
+            File.WriteAllText(Path.Combine(Root, "170006", "title.txt"), "大文件二");
+            File.Copy(MediaPath(170003, 1, "big.mp4"), MediaPath(170006, 1, "big.mp4"));
             Video(170004, 1, "v.mp4", "testsrc", 1, "-c:v libx264 -c:a aac", "音频", "");
             Ffmpeg("-f lavfi -i sine=duration=1 \"" + Path.Combine(Root, "170004", "1", "a.mp3") + "\"");
             // A stream whose address answers 404.
@@ -83,7 +86,7 @@ namespace QuavaZa.Tests
             }
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
