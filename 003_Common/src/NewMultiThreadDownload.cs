@@ -249,7 +249,9 @@ namespace Common
             else if (fileSize / 1024 / 1024 <= PubliConfig.DDurlsLength)
             {
                 DownloadSingleFile(HuanYuan, new long[] { 0, fileSize }, savePath);
-                isComplete = true;
+                // A pause, or a chunk out of retries, stops before the merge: that is an error.
+                if (Pause) setError();
+                else isComplete = true;
             }
             else
             {
@@ -265,6 +267,7 @@ namespace Common
                 string fullPath = "";
                 for (int i = 0; i < oldFileSplitNums; i++)
                 {
+                    int ErrorTryNum = 0;
                     while (true)
                     {
                         try
@@ -313,17 +316,22 @@ namespace Common
                         }
                         catch
                         {
-                            // Any failure drops this path and retries the same part. There is no
-                            // retry limit, so the loop only ends when the part succeeds.
+                            // Any failure drops this path and retries the same part, a second
+                            // apart, up to 100 times; a pause or the last failure ends the download
+                            // as an error.
                             if (FileNeedDelete.Contains(fullPath)) FileNeedDelete.Remove(fullPath);
-                            continue;
+                            Thread.Sleep(1000);
+                            if (!Pause && ErrorTryNum++ < 100) continue;
+                            setError();
+                            return;
                         }
                         break;
                     }
                 }
                 // The parts are joined in index order into the final save path.
                 Merge2Url(FileNeedDelete,savePath);
-                isComplete = true;
+                if (Pause) setError();
+                else isComplete = true;
             }
         }
 
@@ -508,11 +516,13 @@ namespace Common
                 }
                 catch(Exception)
                 {
-
+                    // Like a short file: retried a second apart, then Pause stops the download.
+                    Thread.Sleep(1000);
                     if (ErrorTryNum++ < 100)
                     {
                         continue;
                     }
+                    Pause = true;
                 }
                 finally
                 {
@@ -576,15 +586,19 @@ namespace Common
                                     writer.Write(reader.ReadBytes((int)fs.Length));
                                 }
                             }
-                            try
-                            {
-                                // A chunk that cannot be deleted is left behind, and the merge
-                                // goes on.
-                                File.Delete(key);
-                            }
-                            catch
-                            {
-                            }
+                        }
+                    }
+                    // The chunks are deleted only once all are written, so a retry after an IO
+                    // error still has them.
+                    foreach (string key in tempVideos)
+                    {
+                        try
+                        {
+                            // A chunk that cannot be deleted is left behind.
+                            File.Delete(key);
+                        }
+                        catch
+                        {
                         }
                     }
                 }
@@ -597,6 +611,9 @@ namespace Common
                     if(ErrTime >= 5)
                     {
                         Console.WriteLine(E.ToString()+ "  文件操作IO错误");
+                        // The output is missing or partial, so the download has failed.
+                        ErrorStr = E.Message;
+                        Error = true;
                         break;
                     }
                     continue;
@@ -624,6 +641,10 @@ namespace Common
         {
             public string FilePath;
             public NewMultiThreadDownload Owner;
+            /// <summary>
+            /// 限速计数的锁, 各下载共用
+            /// </summary>
+            private static readonly object SpeedLock = new object();
 
             /// <summary>
             /// 将响应流写入文件，支持暂停和限速
@@ -650,26 +671,32 @@ namespace Common
                         // a window that resets each second. The window key is a timestamp to the
                         // second. NewMaxSpeed is in MiB/s: a value of 2 allows about 2097152 bytes
                         // per second. Once that is exceeded, the writer polls every 100 ms until
-                        // the second changes.
+                        // the second changes. The window is read, reset and counted under one lock.
                         if (PubliConfig.NewMaxSpeed > 0f)
                         {
                             while (true)
                             {
-                                string now = DateTime.Now.ToString("yyyyMMddHHmmss");
-                                if (PubliConfig.downTime != now)
+                                lock (SpeedLock)
                                 {
-                                    PubliConfig.downTime = now;
-                                    PubliConfig.downLength = 0L;
-                                }
-                                if (!(PubliConfig.downLength > PubliConfig.NewMaxSpeed * 1024f * 1024f))
-                                {
-                                    break;
+                                    string now = DateTime.Now.ToString("yyyyMMddHHmmss");
+                                    if (PubliConfig.downTime != now)
+                                    {
+                                        PubliConfig.downTime = now;
+                                        PubliConfig.downLength = 0L;
+                                    }
+                                    if (!(PubliConfig.downLength > PubliConfig.NewMaxSpeed * 1024f * 1024f))
+                                    {
+                                        break;
+                                    }
                                 }
                                 Thread.Sleep(100);
                             }
                             // The bytes are counted before they are written, so the current buffer
                             // can overshoot the limit by up to one read.
-                            PubliConfig.downLength += readCount;
+                            lock (SpeedLock)
+                            {
+                                PubliConfig.downLength += readCount;
+                            }
                         }
                         fs.Write(buffer, 0, readCount);
                         readCount = stream.Read(buffer, 0, bufferSize);

@@ -39,11 +39,12 @@ namespace QuavaZa.Tests
             }
         }
 
-        private NewMultiThreadDownload Download(int aid, Func<bilibiliDownInfo, string[]> urls, string save)
+        private NewMultiThreadDownload Download(int aid, Func<bilibiliDownInfo, string[]> urls, string save, Action<NewMultiThreadDownload> started = null)
         {
             BilibiliPInfo info = Bilibili.GetPages(aid)[0];
             NewMultiThreadDownload down = new NewMultiThreadDownload(0, urls(Bilibili.GetDownInfo(info)), save, info.Cid, 0, info);
             down.Start();
+            if (started != null) started(down);
             Assert.True(SiteFixture.WaitFor(() => down.IsComplete));
             return down;
         }
@@ -106,6 +107,37 @@ namespace QuavaZa.Tests
             NewMultiThreadDownload down = Download(170001, d => new[] { site.BaseUrl + "media/170001/1/missing.flv" }, Path.Combine(site.Root, "none.flv"));
             Assert.True(down.Error);
             Assert.NotEqual("", down.ErrorStr);
+        }
+
+        [Fact]
+        public void PausedOrUnfinishableDownloadEndsAsAnError()
+        {
+            // Paused before its first chunk: nothing is written.
+            string save = Path.Combine(site.Root, "paused.flv");
+            Assert.True(Download(170001, d => d.Durls[0].Urls, save, d => d.Pause = true).Error);
+            Assert.False(File.Exists(save));
+
+            // The output folder is missing, so the merge cannot write the file.
+            Assert.True(Download(170001, d => d.Durls[0].Urls, Path.Combine(site.Root, "missing", "unwritable.flv")).Error);
+
+            // A large file whose next part cannot get a fresh address while the site is offline.
+            int old = PubliConfig.DDurlsLength;
+            string api = PubliConfig.ApiUrl;
+            PubliConfig.DDurlsLength = 1;
+            try
+            {
+                NewMultiThreadDownload down = Download(170003, d => d.Durls[0].Urls, Path.Combine(site.Root, "offline.mp4"), d =>
+                {
+                    PubliConfig.ApiUrl = string.Format("http://127.0.0.1:{0}/", SiteFixture.FreePort());
+                    d.Pause = true;
+                });
+                Assert.True(down.Error);
+            }
+            finally
+            {
+                PubliConfig.DDurlsLength = old;
+                PubliConfig.ApiUrl = api;
+            }
         }
 
         [Fact]
