@@ -18,7 +18,7 @@ namespace QuavaZa
 				// once.
 				if(this.debugTextBox.Text.Length>=30000) this.debugTextBox.Text=""; 
 				// New entries go at the top, newest first, each stamped with the current time.
-				this.debugTextBox.Text=string.Format("{0}程序启动", DateTime.Now.ToString("HH:mm:ss"))+s+"\n"+this.debugTextBox.Text;
+				this.debugTextBox.Text=string.Format("{0}", DateTime.Now.ToString("HH:mm:ss"))+s+"\n"+this.debugTextBox.Text;
 			}
         }
         private void ShowMessageDialog(object o, EventArgs e)
@@ -45,18 +45,21 @@ namespace QuavaZa
         private void RunStartAction(object o, EventArgs e)
         {
             ResizeDownloadItems();
+            // A window manager may apply a maximize or restore after the request returns.
+            LayoutControls();
         }
 
         private void OnMaximizeRestoreClick(object o, EventArgs e)
         {
-            // A maximized form goes back to normal size; in any other state only the layout is
-            // redone.
+            // A maximized form goes back to normal size and any other is maximized; the layout is
+            // then redone for the new size, here and again when the size changes.
             if (base.WindowState == FormWindowState.Maximized)
             {
                 base.WindowState = FormWindowState.Normal;
             }
             else
-                LayoutControls();
+                base.WindowState = FormWindowState.Maximized;
+            LayoutControls();
         }
 		
         protected override void Dispose(bool disposing)

@@ -26,7 +26,7 @@ namespace QuavaZa
             using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
             {
                 autoStartCheckBox.Tag = 1;
-                autoStartCheckBox.Checked = run != null && (run.GetValue(Application.ExecutablePath) as string) == " -mini";
+                autoStartCheckBox.Checked = run != null && run.GetValue(Application.ProductName) != null;
                 autoStartCheckBox.Tag = null;
             }
             isInitialized = true;

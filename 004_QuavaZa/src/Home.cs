@@ -420,8 +420,13 @@ namespace QuavaZa
                 {
                     Microsoft.Win32.RegistryKey HKEY_local = Microsoft.Win32.Registry.CurrentUser;
                     Microsoft.Win32.RegistryKey rg = HKEY_local.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
+                    rg.Close();
                     rg = HKEY_local.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
-                    rg.SetValue(Application.ExecutablePath, bChecked ? "" : " -mini");
+                    // The Run value is named after the program and holds its command line;
+                    // unchecking removes it.
+                    if (bChecked) rg.DeleteValue(Application.ProductName, false);
+                    else rg.SetValue(Application.ProductName, "\"" + Application.ExecutablePath + "\" -mini");
+                    rg.Close();
 
                     HKEY_local.Close();
                     MessageBox.Show(Common.Language.GetMsg("S6_0136"));
@@ -448,6 +453,9 @@ namespace QuavaZa
                 {
                     historyItems.Remove(key);
                 }
+                // Copied in order first, so the add does not reuse a slot that a removal freed and
+                // the first key stays the oldest.
+                historyItems = new Dictionary<string, string>(historyItems);
                 historyItems.Add(key, "");
                 //添加历史限制在100以内
                 if (historyItems.Count > 100)

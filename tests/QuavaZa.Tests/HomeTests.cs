@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,6 +20,7 @@ namespace QuavaZa.Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "quavaza-home-" + Guid.NewGuid().ToString("N"));
         private RowHost host;
         private Home home;
+        private Process windowManager;
 
         public HomeTests(SiteFixture site)
         {
@@ -55,6 +57,7 @@ namespace QuavaZa.Tests
         public void Dispose()
         {
             if (host != null) host.Dispose();
+            if (windowManager != null) windowManager.Kill();
         }
 
         [Fact]
@@ -105,6 +108,21 @@ namespace QuavaZa.Tests
         }
 
         [Fact]
+        public void HistoryDropsTheOldestEntryPast100AfterARepeatedSearch()
+        {
+            // 100 entries, oldest first; the oldest is searched again, then a new text.
+            File.WriteAllText(PubliConfig.HistoryPath, "{" + string.Join(",", new[] { "\"av170004|0\":\"\"" }.Concat(Enumerable.Range(1, 99).Select(i => "\"h" + i + "|0\":\"\""))) + "}");
+            Open();
+            Search("av170004");
+            Search("170004");
+            string[] keys = History().Keys.ToArray();
+            Assert.Equal(100, keys.Length);
+            Assert.Equal(new[] { "av170004|0", "170004|0" }, keys.Skip(98));
+            Assert.DoesNotContain("h1|0", keys);
+            Assert.StartsWith("170004|0", Ui(() => Field<DSkin.Controls.DSkinListBox>("itemListBox").Items[0].ToString()));
+        }
+
+        [Fact]
         public void MissingHistoryFileShowsNoHistory()
         {
             Open();
@@ -144,12 +162,17 @@ namespace QuavaZa.Tests
         }
 
         [Fact]
-        public void HeaderDoubleClickRestoresAndHelpShowsTheMessageDialog()
+        public void HeaderDoubleClickMaximizesAndHelpShowsTheMessageDialog()
         {
+            // Maximizing is the window manager's work.
+            string ready = Path.Combine(dir, "wm-ready");
+            windowManager = Process.Start(new ProcessStartInfo("openbox", "--startup \"touch '" + ready + "'\"") { UseShellExecute = false });
+            Assert.True(SiteFixture.WaitFor(() => File.Exists(ready), 20));
             Open();
-            host.Run(() => home.WindowState = FormWindowState.Maximized);
+            int width = Ui(() => home.Width);
             host.Run(() => RowHost.Raise(Field<Panel>("headerPanel"), "OnDoubleClick", EventArgs.Empty));
-            Assert.Equal(FormWindowState.Normal, Ui(() => home.WindowState));
+            // The window fills the screen and the header's layout follows the new width.
+            Assert.True(SiteFixture.WaitFor(() => Ui(() => home.Width > width && Field<Label>("closeLabel").Right == home.Width - 6), 10));
             host.Form.BeginInvoke((Action)(() => RowHost.Raise(Field<Label>("helpLabel"), "OnClick", EventArgs.Empty)));
             RowHost.Answer("提示", "OK");
         }
@@ -241,15 +264,18 @@ namespace QuavaZa.Tests
             RowHost.Answer("S6_0006", "No");
             Assert.True(SiteFixture.WaitFor(() => Ui(() => box.Checked) == before));
 
-            host.Form.BeginInvoke((Action)(() => box.Checked = !before));
-            RowHost.Answer("S6_0006", "Yes");
-            RowHost.Answer("", "OK");
-            using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true))
+            // Checking names the program's command line in the Run key; unchecking removes it.
+            foreach (bool on in new[] { !before, before })
             {
-                Assert.Equal(before ? "" : " -mini", run.GetValue(Application.ExecutablePath));
-                run.DeleteValue(Application.ExecutablePath);
+                host.Form.BeginInvoke((Action)(() => box.Checked = on));
+                RowHost.Answer("S6_0006", "Yes");
+                RowHost.Answer("", "OK");
+                using (Microsoft.Win32.RegistryKey run = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    Assert.Equal(on ? "\"" + Application.ExecutablePath + "\" -mini" : null, run.GetValue("QuavaZa"));
+                }
+                Assert.Equal(on, Ui(() => box.Checked));
             }
-            Assert.Equal(!before, Ui(() => box.Checked));
         }
     }
 }
