@@ -686,16 +686,13 @@ namespace Common
                                     }
                                     if (!(PubliConfig.downLength > PubliConfig.NewMaxSpeed * 1024f * 1024f))
                                     {
+                                        // The bytes are counted before they are written, so the
+                                        // current buffer can overshoot the limit by up to one read.
+                                        PubliConfig.downLength += readCount;
                                         break;
                                     }
                                 }
                                 Thread.Sleep(100);
-                            }
-                            // The bytes are counted before they are written, so the current buffer
-                            // can overshoot the limit by up to one read.
-                            lock (SpeedLock)
-                            {
-                                PubliConfig.downLength += readCount;
                             }
                         }
                         fs.Write(buffer, 0, readCount);

@@ -52,14 +52,13 @@ namespace QuavaZa
         private void OnMaximizeRestoreClick(object o, EventArgs e)
         {
             // A maximized form goes back to normal size and any other is maximized; the layout is
-            // then redone for the new size, here and again when the size changes.
+            // redone by RunStartAction when the size changes.
             if (base.WindowState == FormWindowState.Maximized)
             {
                 base.WindowState = FormWindowState.Normal;
             }
             else
                 base.WindowState = FormWindowState.Maximized;
-            LayoutControls();
         }
 		
         protected override void Dispose(bool disposing)
