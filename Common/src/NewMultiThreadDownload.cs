@@ -88,24 +88,24 @@ namespace Common
         /// <summary>  
         /// 正在下载的分块数  
         /// </summary>  
-        private int nowDuOK = 0;
+        private int runningChunks = 0;
         /// <summary>  
         /// 当前下载地址  
         /// </summary>  
-        private string HuanYuan;
+        private string currentUrl;
         /// <summary>  
         /// Accept-Ranges 响应头  
         /// </summary>  
-        private string HuanYuan_ACC = "";
+        private string acceptRanges = "";
         /// <summary>  
         /// 备用下载地址  
         /// </summary>  
-        private List<string> DOUHuanYuan = new List<string>();
+        private List<string> mirrorUrls = new List<string>();
         /// <summary>  
         /// 待合并的分块文件  
         /// </summary>  
         private List<string> FileNeedDelete = new List<string>();
-        private object obj2 = new object();
+        private object completeLock = new object();
 
         /// <summary>  
         /// 设置值  
@@ -157,7 +157,7 @@ namespace Common
         /// </summary>  
         public void Start()
         {
-            Thread thread = new Thread(new ThreadStart(getMaxWithFileAndLoad2OldBigFileUrl));
+            Thread thread = new Thread(new ThreadStart(GetFileSizeAndDownload));
             thread.Start();
         }
 
@@ -165,32 +165,32 @@ namespace Common
         /// <summary>  
         /// 获取文件大小  
         /// </summary>  
-        private void getMaxWithFileAndLoad2OldBigFileUrl()
+        private void GetFileSizeAndDownload()
         {
-            List<string> MaxImageFileUrls = new List<string>();
-            List<string> MaxVideoFileUrls = new List<string>();
+            List<string> cosUrls = new List<string>();
+            List<string> probeUrls = new List<string>();
 
             // Hosts containing "cos" are moved to the end, so video hosts are probed first. The
             // order matters because the first host that answers sets the size and the main
             // address.
             foreach (string url in fileUrls)
             {
-                Uri WelUri = new Uri(url);
-                if (WelUri.Host.ToLower().Contains("cos"))
+                Uri uri = new Uri(url);
+                if (uri.Host.ToLower().Contains("cos"))
                 {
-                    MaxImageFileUrls.Add(url);
-                } else MaxVideoFileUrls.Add(url);
+                    cosUrls.Add(url);
+                } else probeUrls.Add(url);
             }
             //注意判断顺序
-            foreach(string url in MaxImageFileUrls)
+            foreach(string url in cosUrls)
             {
-                MaxVideoFileUrls.Add(url);
+                probeUrls.Add(url);
             }
 
 
-            bool MaxFlag  = true;
-            HuanYuan_ACC = "";
-            foreach (string url in MaxVideoFileUrls) 
+            bool firstAnswer  = true;
+            acceptRanges = "";
+            foreach (string url in probeUrls) 
             {
                 try
                 {
@@ -204,18 +204,18 @@ namespace Common
                     request.UserAgent = "Mozilla/5.0 (Windows NT 10.0; WOW64; rv:56.0) Gecko/20100101 Firefox/56.0";
                     SetHeaderValue(request.Headers, "sec-fetch-mode", "cors");
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                    // Only the first host that responds sets fileSize, HuanYuan and Accept-Ranges.
+                    // Only the first host that responds sets fileSize, currentUrl and Accept-Ranges.
                     // Every host whose length matches, including that first one, becomes a
                     // fallback mirror.
-                    if (MaxFlag)
+                    if (firstAnswer)
                     {
                         fileSize = response.ContentLength;
-                        HuanYuan = url;
-                        HuanYuan_ACC = response.Headers["Accept-Ranges"];
+                        currentUrl = url;
+                        acceptRanges = response.Headers["Accept-Ranges"];
                     }
                     if (response.ContentLength == fileSize)
                     {
-                        DOUHuanYuan.Add(url);
+                        mirrorUrls.Add(url);
                     }
                     request.Abort();
                     response.Close();
@@ -231,7 +231,7 @@ namespace Common
                     }
                     // After the first success, later hosts are only checked for a matching length
                     // and added as mirrors.
-                    MaxFlag = false;
+                    firstAnswer = false;
                 } catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message.ToString());
@@ -248,7 +248,7 @@ namespace Common
             }
             else if (fileSize / 1024 / 1024 <= PubliConfig.DDurlsLength)
             {
-                DownloadSingleFile(HuanYuan, new long[] { 0, fileSize }, savePath);
+                DownloadSingleFile(currentUrl, new long[] { 0, fileSize }, savePath);
                 // A pause, or a chunk out of retries, stops before the merge: that is an error.
                 if (Pause) setError();
                 else isComplete = true;
@@ -276,7 +276,7 @@ namespace Common
                             fullPath = String.Format(@"{0}\{1}", base_path, this.CID + "_HSDU_" + i.ToString());
                             // When the part file is locked by another handle, a random 4-digit
                             // suffix gives this attempt its own file name.
-                            if(VaildPath2FileExistOrCreate(fullPath)) fullPath = fullPath + random.NextDouble().ToString().Substring(2, 4) + ".ttvideo";
+                            if(IsInUseOrCreate(fullPath)) fullPath = fullPath + random.NextDouble().ToString().Substring(2, 4) + ".ttvideo";
                             if (!FileNeedDelete.Contains(fullPath)) FileNeedDelete.Add(fullPath);
                     
                             // The last part takes the remainder. For example, fileSize 10 split
@@ -296,7 +296,7 @@ namespace Common
                             averages = new long[] { sizes[0], sizes[1]};
 
 
-                            // A part file whose length equals its span is reused and not
+                            // A part file whose length equals its averages is reused and not
                             // downloaded again.
                             if (File.Exists(fullPath) && new FileInfo(fullPath).Length == (averages[1] - averages[0]))
                             {
@@ -310,9 +310,9 @@ namespace Common
                             if (i > 0)
                             {
                                 bilibiliDownInfo DownInfo = Dal.Bilibili.GetDownInfo(Pinfo);
-                                HuanYuan = DownInfo.Durls[NowPlayDurls - 1].Urls[0];
+                                currentUrl = DownInfo.Durls[NowPlayDurls - 1].Urls[0];
                             }
-                            DownloadSingleFile(HuanYuan, averages, fullPath);
+                            DownloadSingleFile(currentUrl, averages, fullPath);
                         }
                         catch
                         {
@@ -329,7 +329,7 @@ namespace Common
                     }
                 }
                 // The parts are joined in index order into the final save path.
-                Merge2Url(FileNeedDelete,savePath);
+                MergeChunks(FileNeedDelete,savePath);
                 if (Pause) setError();
                 else isComplete = true;
             }
@@ -341,10 +341,10 @@ namespace Common
         /// </summary>  
         /// <param name="path">文件路径</param>  
         /// <returns>文件被占用时返回true</returns>  
-        private bool VaildPath2FileExistOrCreate(string path) {
+        private bool IsInUseOrCreate(string path) {
             // This returns true only when the file could not be opened exclusively. Any exception,
             // such as a sharing violation, leaves the value true.
-            bool IsExists = true;
+            bool inUse = true;
             FileStream fs = null;
             try
             {
@@ -356,7 +356,7 @@ namespace Common
                 {
                     fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
                 }
-                IsExists = false;
+                inUse = false;
             }
             catch
             {
@@ -365,7 +365,7 @@ namespace Common
             {
                 if (fs != null) fs.Close();
             }
-            return IsExists;
+            return inUse;
         }
 
 
@@ -388,11 +388,11 @@ namespace Common
             long range = averages[1] - averages[0];
 
             // Chunks are about 2 MiB (2097152 bytes) each. For example, a range of 5242880 gives
-            // threadNum 3, sp 1747626 and yu 2. The chunks are then 0-1747625, 1747626-3495251 and
+            // threadNum 3, chunkSize 1747626 and remainder 2. The chunks are then 0-1747625, 1747626-3495251 and
             // 3495252-5242879, with the last one taking the remainder.
             threadNum = (int)(range / 2097152) + 1;
-            int sp = (int)(range / threadNum);
-            int yu = (int)(range % threadNum);
+            int chunkSize = (int)(range / threadNum);
+            int remainder = (int)(range % threadNum);
             string fileName = new FileInfo(target).Name;
             for (int i = 0; i < threadNum; i++)
             {
@@ -403,12 +403,12 @@ namespace Common
                     return;           
                 }
                 List<long> ranges = new List<long>();
-                ranges.Add(i * sp + averages[0]);
+                ranges.Add(i * chunkSize + averages[0]);
 
-                if (yu != 0 && threadNum - 1 == i)
-                    ranges.Add(i * sp + sp + yu -1 + averages[0]);
+                if (remainder != 0 && threadNum - 1 == i)
+                    ranges.Add(i * chunkSize + chunkSize + remainder -1 + averages[0]);
                 else
-                    ranges.Add(i * sp + sp -1 + averages[0]);
+                    ranges.Add(i * chunkSize + chunkSize -1 + averages[0]);
                 long[] range2 = new long[] { ranges[0], ranges[1] };
 
 
@@ -418,21 +418,20 @@ namespace Common
                 if (!Directory.Exists(base_path)) Directory.CreateDirectory(base_path);
                 tempPath = String.Format(@"{0}\{1}", base_path,fileName + "_HSDU_" + i.ToString() );
 
-                nowDuOK++;
+                runningChunks++;
                 // Each call is synchronous, so the chunks of a range are fetched one after
                 // another.
-                RequestData2(range2, tempPath);
+                RequestChunk(range2, tempPath);
             }
         }
-        private void RequestData2(object obj,string target)
+        private void RequestChunk(long[] range,string target)
         {
 
-            ChunkDownloader TempDATA = new ChunkDownloader(); //由于遍历线程的不确定性，某些情况用等于导致文件名错乱
-            TempDATA.Owner = this;
-            TempDATA.FilePath = target;
+            ChunkDownloader chunk = new ChunkDownloader(); //由于遍历线程的不确定性，某些情况用等于导致文件名错乱
+            chunk.Owner = this;
+            chunk.FilePath = target;
             bool IsOK = false;
             int ErrorTryNum = 0;
-            long[] range = obj as long[];
 
             while (true)
             {
@@ -440,14 +439,14 @@ namespace Common
                 {
                     string base_path = Application.StartupPath + @"\TempVideos";
                     if (!Directory.Exists(base_path)) Directory.CreateDirectory(base_path);
-                    FileNeedDelete.Remove(TempDATA.FilePath);
-                    if (VaildPath2FileExistOrCreate(TempDATA.FilePath))
+                    FileNeedDelete.Remove(chunk.FilePath);
+                    if (IsInUseOrCreate(chunk.FilePath))
                     {
-                        TempDATA.FilePath = TempDATA.FilePath + random.NextDouble().ToString().Substring(2, 4) + ".ttvideo";
+                        chunk.FilePath = chunk.FilePath + random.NextDouble().ToString().Substring(2, 4) + ".ttvideo";
                     }
-                    FileNeedDelete.Remove(TempDATA.FilePath);
+                    FileNeedDelete.Remove(chunk.FilePath);
 
-                    FileInfo file = new FileInfo(TempDATA.FilePath);
+                    FileInfo file = new FileInfo(chunk.FilePath);
                     // The length check uses the inclusive range, end - start + 1. A complete chunk
                     // left from an earlier run is kept.
                     if (file.Exists && file.Length == range[1] - range[0] + 1)
@@ -457,9 +456,9 @@ namespace Common
                     }
 
 
-                    // The request goes to HuanYuan, which the mirror rotation below may change
+                    // The request goes to currentUrl, which the mirror rotation below may change
                     // between attempts.
-                    RestClient rc = new RestClient(HuanYuan);
+                    RestClient rc = new RestClient(currentUrl);
                     rc.ReadWriteTimeout = 15 * 1000;
                     rc.Timeout = 15 * 1000;
                     rc.UserAgent = @"Mozilla/5.0 (Windows NT 10.0; WOW64; rv:56.0) Gecko/20100101 Firefox/56.0";
@@ -473,34 +472,34 @@ namespace Common
                     request.AddHeader("Pragma", "no-cache");
                     request.AddHeader("Referrer-Policy", "no-referrer-when-downgrade");
 
-                    if (HuanYuan_ACC != "") request.AddHeader("Accept-Ranges", HuanYuan_ACC);
+                    if (acceptRanges != "") request.AddHeader("Accept-Ranges", acceptRanges);
                     
                     request.AddHeader("sec-fetch-mode", "cors");
                     request.AddHeader("Accept-Language", "zh-CN,zh;q=0.9");
                     request.AddHeader("x-backup-request-id", Guid.NewGuid().ToString());
                     // The response body is streamed into the chunk file rather than buffered in
                     // response.Content.
-                    request.ResponseWriter = new Action<Stream>(TempDATA.WriteResponse);
+                    request.ResponseWriter = new Action<Stream>(chunk.WriteResponse);
                     IRestResponse response = rc.Execute(request);
 
-                    FileInfo tt = new FileInfo(TempDATA.FilePath);
+                    FileInfo written = new FileInfo(chunk.FilePath);
                     // A short file, for example one cut off by a pause or a timeout, counts as a
                     // failure and is fetched again.
-                    if (tt.Exists && tt.Length - 1 == range[1] - range[0])
+                    if (written.Exists && written.Length - 1 == range[1] - range[0])
                     {
                         IsOK = true;
                         break;
                     }
                     else
                     {
-                        if (DOUHuanYuan.Count > 0)
+                        if (mirrorUrls.Count > 0)
                         {
 
                             // This rotates the mirror list: the first mirror is used next and
                             // moved to the back of the list.
-                            HuanYuan = DOUHuanYuan[0];
-                            DOUHuanYuan.Remove(HuanYuan);
-                            DOUHuanYuan.Add(HuanYuan);
+                            currentUrl = mirrorUrls[0];
+                            mirrorUrls.Remove(currentUrl);
+                            mirrorUrls.Add(currentUrl);
                         }
                         Thread.Sleep(1000); //给个早起机会
                         // The chunk gets up to 100 attempts, one second apart. After that, Pause
@@ -529,15 +528,15 @@ namespace Common
                     // A finally block also runs on continue, so the path is added after every
                     // attempt. The two Remove calls at the top of the next attempt keep it from
                     // being listed twice.
-                    FileNeedDelete.Add(TempDATA.FilePath);
+                    FileNeedDelete.Add(chunk.FilePath);
                     if (IsOK)
                     {
                         // Each chunk, fetched or kept, counts its inclusive length once, here.
                         downloadSize += (range[1] - range[0] + 1);
-                        if (nowDuOK > 0) nowDuOK--;
+                        if (runningChunks > 0) runningChunks--;
                         // The lock covers only the increment. The comparison with threadNum below
                         // reads the count outside the lock.
-                        lock (obj2)
+                        lock (completeLock)
                         {
                             completeCount++;
                         }
@@ -545,7 +544,7 @@ namespace Common
                         // It writes into tempFilePath.
                         if (completeCount == threadNum)
                         {
-                            Merge2Url();
+                            MergeChunks();
                         }
                     }
                 }
@@ -557,13 +556,13 @@ namespace Common
         /// <summary>
         /// 设置合并成单一文件
         /// </summary>
-        private void Merge2Url(List<string> tempVideos = null,string MergeUrl = "")
+        private void MergeChunks(List<string> tempVideos = null,string mergePath = "")
         {
 
             // With no arguments, the method merges the chunk list of the current range into
             // tempFilePath.
             if (tempVideos == null) tempVideos = FileNeedDelete;
-            if (MergeUrl == "") MergeUrl = tempFilePath;
+            if (mergePath == "") mergePath = tempFilePath;
 
             int ErrTime = 0;
             while (true) {
@@ -572,7 +571,7 @@ namespace Common
                     // A pause skips the merge and leaves the chunk files on disk.
                     if (Pause) break;
                     merge = true;
-                    Stream stream = new FileStream(MergeUrl, FileMode.Create);
+                    Stream stream = new FileStream(mergePath, FileMode.Create);
                     using (BinaryWriter writer = new BinaryWriter(stream))
                     {
                         foreach (string key in tempVideos)
