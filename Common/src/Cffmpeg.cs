@@ -13,7 +13,7 @@ namespace Common
         /// <summary>
         /// 按顺序合并分段文件; Inputs 形如 -iE"a.flv"-iE"b.flv"
         /// </summary>
-        public static void MerGer(string Inputs, string OutPath, long TotalLength)
+        public static void Merge(string Inputs, string OutPath, long TotalLength)
         {
             List<string> lines = new List<string>();
             foreach (Match m in Regex.Matches(Inputs, "-iE\"([^\"]*)\""))

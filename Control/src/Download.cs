@@ -32,7 +32,7 @@ namespace Control
 
         private bool isError = false;//是否是错误的任务
         private bool DownloadAudio = false;//是否是下载音频
-        private bool DownloadWhit = false;
+        private bool isExtractingAudio = false;
         /// <summary>
         /// 是否下载完成
         /// </summary>
@@ -40,7 +40,7 @@ namespace Control
         /// <summary>
         /// 是否正在加载中
         /// </summary>
-        public bool Loadding = false;//是否正在加载
+        public bool Loading = false;//是否正在加载
         /// <summary>
         /// 错误原因
         /// </summary>
@@ -140,7 +140,7 @@ namespace Control
             Local.Text = "文件目录";
             this.Controls.Add(Local);
             //状态
-            DSkinLabel Status = Local = AddLabel("状态");
+            Local = AddLabel("状态");
             Local.Location = new Point(100, 60);
             Local.Font = new Font("微软雅黑", 9);
             Local.ForeColor = Color.Silver;
@@ -149,7 +149,7 @@ namespace Control
             Local.TextChanged += Status_TextChanged;
             this.Controls.Add(Local);
             //错误
-            DSkinLabel Error = Local = AddLabel("错误");
+            Local = AddLabel("错误");
             Local.Location = new Point(100, 60);
             Local.Font = new Font("微软雅黑", 9);
             Local.ForeColor = Color.Silver;
@@ -196,7 +196,7 @@ namespace Control
         /// <summary>
         /// 临时视频文件的存放地址
         /// </summary>
-        string WhitAssPath
+        string TempVideoPath
         {
             // Same name as the final video but placed in the temp folder; used as an intermediate
             // file when only the audio is kept.
@@ -217,8 +217,8 @@ namespace Control
         {
             // Only runs once for a row marked as loading from the saved list; the flag is cleared
             // first so a second call does nothing.
-            if (!Loadding) return false;
-            Loadding = false;
+            if (!Loading) return false;
+            Loading = false;
             if (File.Exists(Application.StartupPath + "\\强制窗体在前台.txt"))
             {
                 PubliConfig.ForcedEnabled = true;
@@ -238,7 +238,7 @@ namespace Control
                         break;
                 }
                 // Tag must hold the BilibiliPInfo before any path property is read, since
-                // FilePath, AudioPath and WhitAssPath all cast Tag.
+                // FilePath, AudioPath and TempVideoPath all cast Tag.
                 this.Tag = DownInfo.Pinfo;
                 _Name = DownInfo.Name;
                 isComplete = DownInfo.isComplete;
@@ -263,7 +263,7 @@ namespace Control
                 {
                     // Restored unfinished tasks are shown paused; they are not restarted
                     // automatically.
-                    Uninstall();
+                    ShowPaused();
                 }
                 return true;
             }
@@ -297,7 +297,7 @@ namespace Control
         public void DelDownloadingTask(object sender, MouseEventArgs e)
         {
             // Deleting is ignored while audio is being merged with the video.
-            if (DownloadWhit) return;
+            if (isExtractingAudio) return;
             // A null sender means a programmatic delete with no confirmation prompt.
             if (sender == null) sender = this.Controls.Find("删除图标", true)[0];
             else
@@ -418,7 +418,7 @@ namespace Control
                 // something outside this class must start it later.
                 if (PubliConfig.NowTask >= PubliConfig.MaxTask)
                 {
-                    Uninstall("已超过最大任务数");
+                    SetStatus("已超过最大任务数");
                     isWait = true;
                     return;
                 }
@@ -432,15 +432,15 @@ namespace Control
 
                 isWait = false;
                 ParameterizedThreadStart DThreadStart;
-                // Type 2 is audio and goes through DowmMP3; every other type downloads the video
+                // Type 2 is audio and goes through DownMP3; every other type downloads the video
                 // file.
                 if ((this.Tag as BilibiliPInfo).Type == 2)
                 {
-                    DThreadStart = new ParameterizedThreadStart(DowmMP3);
+                    DThreadStart = new ParameterizedThreadStart(DownMP3);
                 }
                 else
                 {
-                    DThreadStart = new ParameterizedThreadStart(DowmFile);
+                    DThreadStart = new ParameterizedThreadStart(DownFile);
                 }
 
                 DownThread = new Thread(DThreadStart);
@@ -476,7 +476,7 @@ namespace Control
         /// <summary>
         /// 设置状态文本
         /// </summary>
-        private void Uninstall(String e)
+        private void SetStatus(String e)
         {
             MainThreadAction I;
             I = new MainThreadAction(delegate
@@ -511,16 +511,16 @@ namespace Control
         /// 视频下载
         /// </summary>
         /// <param name="e">视频信息</param>
-        private void DowmFile(object e)
+        private void DownFile(object e)
         {
             try
             {
-                Uninstall("正在分析视频链接");
+                SetStatus("正在分析视频链接");
                 // A video already on disk is copied to the temp path for audio extraction instead
                 // of downloaded again; isComplete lets DownloadWithAudio continue with the merge.
                 if (DownloadAudio && File.Exists(this.FilePath))
                 {
-                    File.Copy(this.FilePath, WhitAssPath, true);
+                    File.Copy(this.FilePath, TempVideoPath, true);
                     isComplete = true;
                     DownInfo.isComplete = true;
                     isError = false;
@@ -552,7 +552,7 @@ namespace Control
                 if (PlayInfo.Durls.Count > 1)
                 {
                     this.SetLog("分段视频,创建链接");
-                    StringBuilder FindText = new StringBuilder();
+                    StringBuilder mergeInputs = new StringBuilder();
                     List<string> files = new List<string>();
                     int i = 0;//当前段数
                     long LenCount = 0;//文件大小
@@ -564,20 +564,20 @@ namespace Control
                         // Segment files are named after the Cid with a 1-based index, e.g.
                         // "<TempDir>\123_1.flv"; deleting the task removes every temp file
                         // starting with "<Cid>_".
-                        string LuJing = String.Format(@"{0}\{1}_{2}.{3}",
+                        string partPath = String.Format(@"{0}\{1}_{2}.{3}",
                             Common.PubliConfig.TempDir,
                             Info.Cid,
                             ++i,
                             ((this.Tag as BilibiliPInfo).IsMp4 ? PubliConfig.VideoFormat : PubliConfig.FlvFormat));
                         // Each part is appended in order as an input argument; the merge relies on
                         // this order matching the download order.
-                        FindText.Append(string.Format("-iE\"{0}\"", LuJing));//拼接地址
-                        files.Add(LuJing);
-                        SetLog(String.Format("分段文件存放位置:{0}", LuJing));
+                        mergeInputs.Append(string.Format("-iE\"{0}\"", partPath));//拼接地址
+                        files.Add(partPath);
+                        SetLog(String.Format("分段文件存放位置:{0}", partPath));
 
                         // Sums the bytes each segment reports, which the merge step receives as
                         // the expected total size.
-                        LenCount += DownloadFile(Item.Urls, LuJing, Info.Cid, i, PlayInfo.Durls.Count);//分段文件下载
+                        LenCount += DownloadFile(Item.Urls, partPath, Info.Cid, i, PlayInfo.Durls.Count);//分段文件下载
                     }
                     if (!isPause)
                     {
@@ -585,7 +585,7 @@ namespace Control
                         {
                             this.Controls.Find("状态", true)[0].Text = "文件下载完成，删除临时文件..";
                         }));
-                        Common.Cffmpeg.MerGer(FindText.ToString(), (DownloadAudio ? WhitAssPath : this.FilePath), LenCount);
+                        Common.Cffmpeg.Merge(mergeInputs.ToString(), (DownloadAudio ? TempVideoPath : this.FilePath), LenCount);
                         if (DownInfo.Type == 0 && PubliConfig.AutoFlvToMp4)
                         {
                             this.SetLog("已启动精灵内置flv转Mp4格式模块");
@@ -613,7 +613,7 @@ namespace Control
                         Common.DownListInfo.Set(DownInfo);//保存任务列表
                         MainThreadAction Done = new MainThreadAction(delegate
                         {
-                            AllCompeted();
+                            AllCompleted();
                             this.Controls.Find("状态", true)[0].Text = "任务完成";
                             (this.Controls.Find("暂停图标", true)[0] as DSkinPictureBox).Image = Properties.Resources.Del;
                             (this.Controls.Find("暂停图标", true)[0] as DSkinPictureBox).Visible = true;
@@ -635,7 +635,7 @@ namespace Control
                 else if (PlayInfo.Durls.Count == 1)
                 {
                     this.SetLog("非分段视频,开始下载");
-                    DownloadFile(PlayInfo.Durls[0].Urls, DownloadAudio ? WhitAssPath : this.FilePath, Info.Cid);
+                    DownloadFile(PlayInfo.Durls[0].Urls, DownloadAudio ? TempVideoPath : this.FilePath, Info.Cid);
                 }
             }
             catch (Exception ex)
@@ -663,7 +663,7 @@ namespace Control
         /// 音频下载
         /// </summary>
         /// <param name="e"></param>
-        private void DowmMP3(object e)
+        private void DownMP3(object e)
         {
             this.SetLog("正在分析音频链接");
             Mode.BilibiliPInfo Info = e as Mode.BilibiliPInfo;
@@ -680,13 +680,13 @@ namespace Control
                 // Set before the download so that its completion records the audio file as the
                 // task's path.
                 _FilePath = audioPath;
-                long AllLength = DownloadFile(new string[] { Info.Mp3Url }, audioPath, Info.Cid);
+                DownloadFile(new string[] { Info.Mp3Url }, audioPath, Info.Cid);
                 // A paused or failed download keeps its own status.
                 if (isComplete) this.Invoke(new System.EventHandler(delegate
                 {
                     this.Controls.Find("状态", true)[0].Text = "任务完成";
                 }));
-                // This branch frees its own slot because it does not go through DowmFile, which
+                // This branch frees its own slot because it does not go through DownFile, which
                 // frees it for the fallback branch.
                 lock (Common.PubliConfig.NowTask_lock)
                 {
@@ -711,13 +711,13 @@ namespace Control
             {
                 this.Controls.Find("状态", true)[0].Text = "正在获取视频信息";
             }));
-            DowmFile(this.Tag);
+            DownFile(this.Tag);
             // Proceeds only when the video run finished without a pause or error; otherwise the
             // flags stay set so the next Start retries the audio path.
             if (isComplete && !isPause && !isError)
             {
-                // DownloadWhit blocks delete, pause and double-click while the extraction runs.
-                DownloadWhit = true;
+                // isExtractingAudio blocks delete, pause and double-click while the extraction runs.
+                isExtractingAudio = true;
                 this.Invoke(new System.EventHandler(delegate
                 {
                     this.Controls.Find("状态", true)[0].Text = "正在合并音频和视频文件..";
@@ -731,12 +731,12 @@ namespace Control
                     this.Controls.Find("删除图标", true)[0].Visible = false;
                 });
                 this.Invoke(I);
-                FileInfo TempInfo = new FileInfo(WhitAssPath);
-                Common.Cffmpeg.GetAudio(WhitAssPath, AudioPath, TempInfo.Length);
+                FileInfo TempInfo = new FileInfo(TempVideoPath);
+                Common.Cffmpeg.GetAudio(TempVideoPath, AudioPath, TempInfo.Length);
                 try
                 {
-                    if (File.Exists(WhitAssPath))
-                        File.Delete(WhitAssPath);
+                    if (File.Exists(TempVideoPath))
+                        File.Delete(TempVideoPath);
                 }
                 catch { }
 
@@ -745,12 +745,12 @@ namespace Control
                 _FilePath = AudioPath;
                 DownInfo.getAudio = false;
                 this.DownloadAudio = false;
-                DownloadWhit = false;
+                isExtractingAudio = false;
                 Completed();
                 DownInfo.Path = _FilePath;
                 Common.DownListInfo.Set(DownInfo);//保存任务列表
-                Uninstall("音频提取完成");
-                AllCompeted();
+                SetStatus("音频提取完成");
+                AllCompleted();
             }
 
         }
@@ -767,13 +767,13 @@ namespace Control
                 this.Controls.Find("状态", true)[0].Text = "正在下载弹幕..";
             }));
             string XmlURL = string.Format("{0}x/v1/dm/list.so?oid={1}", Common.PubliConfig.ApiUrl, CID);
-            string xmlJson = Common.NewC.GET_HTTP(XmlURL, "", false);
+            string xml = Common.NewC.GET_HTTP(XmlURL, "", false);
             FileInfo FileInfo = new FileInfo(VideoFilePath);
             // The comment files sit next to the video with the same base name and .xml or .ass
             // extensions.
             string Filedanmu = VideoFilePath.Substring(0, VideoFilePath.Length - FileInfo.Extension.Length) + ".xml";
             string Fileass = VideoFilePath.Substring(0, VideoFilePath.Length - FileInfo.Extension.Length) + ".ass";
-            File.WriteAllText(Filedanmu, xmlJson, Encoding.UTF8);//写入弹幕文件
+            File.WriteAllText(Filedanmu, xml, Encoding.UTF8);//写入弹幕文件
             // Blocks until the external converter exits; a failure to launch it is ignored.
             GetAss(Filedanmu);//转为Ass弹幕文件
             this.Invoke(new System.EventHandler(delegate
@@ -800,7 +800,7 @@ namespace Control
         /// <summary> 
         /// 所有下载完成后的处理方法
         /// </summary> 
-        private void AllCompeted()
+        private void AllCompleted()
         {
             if (string.IsNullOrEmpty(DownInfo.Path)) DownInfo.Path = _FilePath;
             MainThreadAction I = new MainThreadAction(delegate
@@ -851,7 +851,7 @@ namespace Control
                     {
                         Common.PubliConfig.NowTask++;
                     }
-                    DowmFile(o);
+                    DownFile(o);
                 });
                 DownThread = new Thread(DThreadStart);
                 DownThread.Start(this.Tag);
@@ -872,7 +872,7 @@ namespace Control
         /// <summary> 
         /// 显示为已暂停的状态
         /// </summary> 
-        private void Uninstall()
+        private void ShowPaused()
         {
             MainThreadAction I = new MainThreadAction(delegate
             {
@@ -917,7 +917,7 @@ namespace Control
                             SetProgress(Convert.ToDouble(Progress));
                         else
                             SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
-                        Uninstall();
+                        ShowPaused();
                         SetLog("  (已暂停)");
                     });
                     Invoke(I);
@@ -978,7 +978,7 @@ namespace Control
             {
                 this.DownInfo.isError = true;
                 // A failed download is also marked complete in the saved record; isPause stops the
-                // segment loop in DowmFile from starting the next part.
+                // segment loop in DownFile from starting the next part.
                 this.DownInfo.isComplete = true;
                 this.isPause = true;
                 MainThreadAction I = new MainThreadAction(delegate
@@ -1015,10 +1015,10 @@ namespace Control
                             else if (MaxDurls == 0)
                             {
 
-                                // AllCompeted runs before isComplete is set and before the
+                                // AllCompleted runs before isComplete is set and before the
                                 // conversion, so the tip window shows the path known at that
                                 // moment.
-                                AllCompeted();
+                                AllCompleted();
                                 this.isComplete = true;
                                 if (this.DownInfo.Type == 0 && PubliConfig.AutoFlvToMp4)
                                 {
@@ -1034,7 +1034,7 @@ namespace Control
                                 {
                                     // When only audio is wanted the video lands in the temp path,
                                     // which DownloadWithAudio later extracts from.
-                                    DownInfo.Path = this.DownloadAudio ? WhitAssPath : this.FilePath;
+                                    DownInfo.Path = this.DownloadAudio ? TempVideoPath : this.FilePath;
                                     Common.DownListInfo.Set(DownInfo);//保存任务列表
                                 }
                                 if (!isPause)
@@ -1183,14 +1183,13 @@ namespace Control
         {
             try
             {
-                if (e.Button == MouseButtons.Right || DownloadWhit) return;
+                if (e.Button == MouseButtons.Right || isExtractingAudio) return;
             }
             catch
             { }
             // A finished file opens on double-click; any other state toggles pause and start.
             if (isComplete && !isError && !DownloadAudio)
             {
-                BilibiliPInfo Info = this.Tag as BilibiliPInfo;
                 if (!string.IsNullOrEmpty(DownInfo.Path) && File.Exists(DownInfo.Path))
                 {
                     System.Diagnostics.Process.Start(DownInfo.Path);
@@ -1236,7 +1235,7 @@ namespace Control
             try
             {
                 if ((e != null && e.Button == MouseButtons.Right) ||
-                DownloadWhit) return;
+                isExtractingAudio) return;
             }
             catch
             {

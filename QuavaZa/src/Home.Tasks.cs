@@ -135,7 +135,7 @@ namespace QuavaZa
         {
             foreach (Mode.JJ_DownInfo info in DownListInfo.List.ToList())
             {
-                Download row = new Download { Loadding = true, DownInfo = info, Width = PublicVar.Download_Complete_Width - 25 };
+                Download row = new Download { Loading = true, DownInfo = info, Width = PublicVar.Download_Complete_Width - 25 };
                 Download_Downloading.Controls.Add(row);
                 row.Init();
             }

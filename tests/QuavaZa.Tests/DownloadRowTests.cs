@@ -193,8 +193,8 @@ namespace QuavaZa.Tests
             Row done = null, open = null;
             host.Run(() =>
             {
-                done = new Row { Loadding = true, DownInfo = new JJ_DownInfo { Name = "a", Pinfo = info, isComplete = true, SubText = "任务完成" } };
-                open = new Row { Loadding = true, DownInfo = new JJ_DownInfo { Name = "b", Pinfo = info, SubText = "已下载" } };
+                done = new Row { Loading = true, DownInfo = new JJ_DownInfo { Name = "a", Pinfo = info, isComplete = true, SubText = "任务完成" } };
+                open = new Row { Loading = true, DownInfo = new JJ_DownInfo { Name = "b", Pinfo = info, SubText = "已下载" } };
                 host.Downloading.Controls.Add(done);
                 host.Downloading.Controls.Add(open);
                 Assert.True(done.Init());
