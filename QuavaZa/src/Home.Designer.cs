@@ -37,7 +37,7 @@ namespace QuavaZa
             this.Tab_Home.Controls.AddRange(new System.Windows.Forms.Control[] { this.searchBox, this.searchHintLabel, this.itemListBox, this.queueLabel, this.downloadModeCheckBox, this.settingsButton, this.browser, this.debugTextBox });
 
             // 下载页: 下载中和已完成两个列表
-            this.tabSettings = new DSkinTabPage();
+            this.tabDownloads = new DSkinTabPage();
             this.speedLabel = Label(0, 6);
             this.pathLabel = Label(0, 6);
             this.helpLabel = Label(0, 6);
@@ -50,10 +50,10 @@ namespace QuavaZa
             this.completedPanel = new DSkinFlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, Name = "已完成列表" };
             this.tabCompleted.Controls.Add(this.completedPanel);
             this.Tab_DownloadMain.TabPages.AddRange(new TabPage[] { this.Tab_Downloading, this.tabCompleted });
-            this.tabSettings.Controls.AddRange(new System.Windows.Forms.Control[] { this.speedLabel, this.pathLabel, this.helpLabel, this.Tab_DownloadMain });
+            this.tabDownloads.Controls.AddRange(new System.Windows.Forms.Control[] { this.speedLabel, this.pathLabel, this.helpLabel, this.Tab_DownloadMain });
 
             // 设置页
-            this.tabTools = new DSkinTabPage();
+            this.tabSettings = new DSkinTabPage();
             this.autoStartCheckBox = Check(20, 20);
             this.speedCheckBox = Check(20, 50);
             this.speedCheckBox.Text = "限速(KB/s)";
@@ -76,10 +76,10 @@ namespace QuavaZa
             this.emailLabel = Label(450, 80);
             this.memberLabel = Label(450, 110);
             this.expireLabel = Label(450, 140);
-            this.tabTools.Controls.AddRange(new System.Windows.Forms.Control[] { this.autoStartCheckBox, this.speedCheckBox, this.speedTextBox, this.proxyCheckBox, this.speedLimitBox, this.notifyCheckBox, this.resumeBox, this.overwriteBox, this.threadBox, this.debugBox, this.autoSaveBox, this.autoUpdateBox, this.browseButton, this.hintLabel, this.clearButton, this.versionLabel, this.titleLabel, this.userNameLabel, this.emailLabel, this.memberLabel, this.expireLabel });
+            this.tabSettings.Controls.AddRange(new System.Windows.Forms.Control[] { this.autoStartCheckBox, this.speedCheckBox, this.speedTextBox, this.proxyCheckBox, this.speedLimitBox, this.notifyCheckBox, this.resumeBox, this.overwriteBox, this.threadBox, this.debugBox, this.autoSaveBox, this.autoUpdateBox, this.browseButton, this.hintLabel, this.clearButton, this.versionLabel, this.titleLabel, this.userNameLabel, this.emailLabel, this.memberLabel, this.expireLabel });
 
             this.Tab_Main = new DSkinTabControl { Dock = DockStyle.Fill };
-            this.Tab_Main.TabPages.AddRange(new TabPage[] { this.Tab_Home, this.tabSettings, this.tabTools });
+            this.Tab_Main.TabPages.AddRange(new TabPage[] { this.Tab_Home, this.tabDownloads, this.tabSettings });
 
             this.notifyIcon = new NotifyIcon(this.components);
             this.debugTimer = new Timer(this.components) { Interval = 1000 };
@@ -90,7 +90,7 @@ namespace QuavaZa
             this.Controls.Add(this.headerPanel);
 
             this.Load += new System.EventHandler(this.HomeLoad);
-            this.SizeChanged += new System.EventHandler(this.RunStartAction);
+            this.SizeChanged += new System.EventHandler(this.HomeSizeChanged);
             this.debugTimer.Tick += new System.EventHandler(this.AppendLog);
             this.deleteItem.Click += new System.EventHandler(this.RemoveSelectedItem);
             this.helpLabel.Click += new System.EventHandler(this.ShowMessageDialog);

@@ -18,7 +18,7 @@ namespace QuavaZa
 				// once.
 				if(this.debugTextBox.Text.Length>=30000) this.debugTextBox.Text=""; 
 				// New entries go at the top, newest first, each stamped with the current time.
-				this.debugTextBox.Text=string.Format("{0}", DateTime.Now.ToString("HH:mm:ss"))+s+"\n"+this.debugTextBox.Text;
+				this.debugTextBox.Text=DateTime.Now.ToString("HH:mm:ss")+s+"\n"+this.debugTextBox.Text;
 			}
         }
         private void ShowMessageDialog(object o, EventArgs e)
@@ -42,7 +42,7 @@ namespace QuavaZa
 			RemoveHistory(id);
 			SaveHistory();
         }
-        private void RunStartAction(object o, EventArgs e)
+        private void HomeSizeChanged(object o, EventArgs e)
         {
             ResizeDownloadItems();
             // A window manager may apply a maximize or restore after the request returns.
@@ -52,7 +52,7 @@ namespace QuavaZa
         private void OnMaximizeRestoreClick(object o, EventArgs e)
         {
             // A maximized form goes back to normal size and any other is maximized; the layout is
-            // redone by RunStartAction when the size changes.
+            // redone by HomeSizeChanged when the size changes.
             if (base.WindowState == FormWindowState.Maximized)
             {
                 base.WindowState = FormWindowState.Normal;

@@ -30,11 +30,11 @@ namespace QuavaZa
         #region 控件
         private System.ComponentModel.IContainer components = null;
         private DSkin.Controls.DSkinPen borderPen;
-        private DSkin.Controls.DSkinTabPage tabSettings;
+        private DSkin.Controls.DSkinTabPage tabDownloads;
         private DSkin.Controls.DSkinTextBox searchBox;
         public DSkin.Controls.DSkinTabControl Tab_Main;
         public DSkin.Controls.DSkinTabPage Tab_Home;
-        private DSkin.Controls.DSkinTabPage tabTools;
+        private DSkin.Controls.DSkinTabPage tabSettings;
         public DSkin.Controls.DSkinTabControl Tab_DownloadMain;
         public DSkin.Controls.DSkinTabPage Tab_Downloading;
         private DSkin.Controls.DSkinTabPage tabCompleted;
@@ -170,17 +170,13 @@ namespace QuavaZa
                     Directory.CreateDirectory(PubliConfig.TempDir);
                 }
 
-                Thread BeiSter1 = new Thread(new ThreadStart(BackgroundTask1));
-                BeiSter1.Start();
+                new Thread(new ThreadStart(BackgroundTask1)).Start();
 
-                Thread BeiSter2 = new Thread(new ThreadStart(BackgroundTask2));
-                BeiSter2.Start();
+                new Thread(new ThreadStart(BackgroundTask2)).Start();
 
-                Thread BeiSter3 = new Thread(new ThreadStart(BackgroundTask3));
-                BeiSter3.Start();
+                new Thread(new ThreadStart(BackgroundTask3)).Start();
 
-                Thread BeiSter4 = new Thread(new ThreadStart(BackgroundTask4));
-                BeiSter4.Start();
+                new Thread(new ThreadStart(BackgroundTask4)).Start();
 
                 hintLabel.Top = browseButton.Top + 10;
                 searchBox.Borders.BottomColor = PubliConfig.LowProfile ? Color.White : Color.FromArgb(80, Color.White);
@@ -192,17 +188,17 @@ namespace QuavaZa
 
                 try
                 {
-                    double bt = Convert.ToDouble(speedTextBox.Text);
-                    PubliConfig.NewMaxSpeed = speedCheckBox.Checked ? (float)bt / 1024 : 0;
+                    double kb = Convert.ToDouble(speedTextBox.Text);
+                    PubliConfig.NewMaxSpeed = speedCheckBox.Checked ? (float)kb / 1024 : 0;
                 }
                 catch
                 {
 
                 }
             }
-            catch (Exception bu)
+            catch (Exception ex)
             {
-                LogError(Common.Language.GetMsg("S6_0126") + bu.Message.ToString(), "Home_Load", true);
+                LogError(Common.Language.GetMsg("S6_0126") + ex.Message, "Home_Load", true);
             }
         }
 
@@ -212,9 +208,9 @@ namespace QuavaZa
             queueLabel.Text = Common.Language.GetMsg("S9");
 
             Tab_Home.Text = Common.Language.GetMsg("S2");
-            tabSettings.Text = Common.Language.GetMsg("S27");
+            tabDownloads.Text = Common.Language.GetMsg("S27");
 
-            tabTools.Text = Common.Language.GetMsg("S29");
+            tabSettings.Text = Common.Language.GetMsg("S29");
             Tab_Downloading.Text = Common.Language.GetMsg("S30");
 
             tabCompleted.Text = Common.Language.GetMsg("S34");
@@ -254,7 +250,7 @@ namespace QuavaZa
         {
             try
             {
-                string dummy = NewC.Get_MD5("http://files.example/change/filejson.html?s=123456", false);
+                NewC.Get_MD5("http://files.example/change/filejson.html?s=123456", false);
             }
             catch (Exception err)
             {
@@ -368,7 +364,7 @@ namespace QuavaZa
                 queueLabel.Left = itemListBox.Left + itemListBox.Width + 10;
 
 
-                Tab_DownloadMain.Width = tabSettings.Width - 30;
+                Tab_DownloadMain.Width = tabDownloads.Width - 30;
 
                 helpLabel.Left = Tab_DownloadMain.Width - helpLabel.Width;
                 pathLabel.Left = helpLabel.Left - pathLabel.Width - 10;
@@ -418,17 +414,17 @@ namespace QuavaZa
             {
                 try
                 {
-                    Microsoft.Win32.RegistryKey HKEY_local = Microsoft.Win32.Registry.CurrentUser;
-                    Microsoft.Win32.RegistryKey rg = HKEY_local.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
+                    Microsoft.Win32.RegistryKey userKey = Microsoft.Win32.Registry.CurrentUser;
+                    Microsoft.Win32.RegistryKey rg = userKey.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
                     rg.Close();
-                    rg = HKEY_local.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
+                    rg = userKey.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
                     // The Run value is named after the program and holds its command line;
                     // unchecking removes it.
                     if (bChecked) rg.DeleteValue(Application.ProductName, false);
                     else rg.SetValue(Application.ProductName, "\"" + Application.ExecutablePath + "\" -mini");
                     rg.Close();
 
-                    HKEY_local.Close();
+                    userKey.Close();
                     MessageBox.Show(Common.Language.GetMsg("S6_0136"));
                 }
                 catch
