@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the video site's API and media hosts (python3 standard library only).
 
-Serves the contract in shared/PLAN.md from a folder of media files:
+Serves the site's API, comment lists, media and stats page from a folder of media files:
   DIR/<aid>/title.txt, DIR/<aid>/<page>/part.txt, stream files (*.flv / *.mp4, several = segments
   in name order), an optional audio file (*.m4a / *.mp3) and an optional danmaku.xml.
 Usage: python3 stubs/site_server.py --port PORT --root DIR
