@@ -296,7 +296,7 @@ namespace Common
                             averages = new long[] { sizes[0], sizes[1]};
 
 
-                            // A part file whose length equals its averages is reused and not
+                            // A part file whose length equals its span is reused and not
                             // downloaded again.
                             if (File.Exists(fullPath) && new FileInfo(fullPath).Length == (averages[1] - averages[0]))
                             {
