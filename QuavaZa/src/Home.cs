@@ -416,8 +416,6 @@ namespace QuavaZa
                 {
                     Microsoft.Win32.RegistryKey userKey = Microsoft.Win32.Registry.CurrentUser;
                     Microsoft.Win32.RegistryKey rg = userKey.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
-                    rg.Close();
-                    rg = userKey.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
                     // The Run value is named after the program and holds its command line;
                     // unchecking removes it.
                     if (bChecked) rg.DeleteValue(Application.ProductName, false);
