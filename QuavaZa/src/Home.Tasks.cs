@@ -201,7 +201,7 @@ namespace QuavaZa
         /// <summary>
         /// 有空位时开始等待中的任务
         /// </summary>
-        private void BackgroundTask1()
+        private void StartWaitingTasks()
         {
             EverySecond(delegate
             {
@@ -216,7 +216,7 @@ namespace QuavaZa
         /// <summary>
         /// 在浏览器中打开任务标题点出的视频页
         /// </summary>
-        private void BackgroundTask2()
+        private void OpenRequestedUrl()
         {
             EverySecond(delegate
             {
@@ -230,7 +230,7 @@ namespace QuavaZa
         /// <summary>
         /// 强制窗体在前台
         /// </summary>
-        private void BackgroundTask3()
+        private void KeepInFront()
         {
             EverySecond(delegate
             {
@@ -245,7 +245,7 @@ namespace QuavaZa
         /// <summary>
         /// 时钟
         /// </summary>
-        private void BackgroundTask4()
+        private void TickClock()
         {
             EverySecond(delegate { clockLabel.Text = DateTime.Now.ToString("HH:mm:ss"); });
         }

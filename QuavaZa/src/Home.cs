@@ -170,13 +170,13 @@ namespace QuavaZa
                     Directory.CreateDirectory(PubliConfig.TempDir);
                 }
 
-                new Thread(new ThreadStart(BackgroundTask1)).Start();
+                new Thread(new ThreadStart(StartWaitingTasks)).Start();
 
-                new Thread(new ThreadStart(BackgroundTask2)).Start();
+                new Thread(new ThreadStart(OpenRequestedUrl)).Start();
 
-                new Thread(new ThreadStart(BackgroundTask3)).Start();
+                new Thread(new ThreadStart(KeepInFront)).Start();
 
-                new Thread(new ThreadStart(BackgroundTask4)).Start();
+                new Thread(new ThreadStart(TickClock)).Start();
 
                 hintLabel.Top = browseButton.Top + 10;
                 searchBox.Borders.BottomColor = PubliConfig.LowProfile ? Color.White : Color.FromArgb(80, Color.White);
