@@ -130,10 +130,10 @@ namespace Common
         /// <summary>  
         /// 构造函数  
         /// </summary>  
-        /// <param name="threahNum">线程数目</param>  
+        /// <param name="threadNum">线程数目</param>  
         /// <param name="fileUrl">下载URI</param>  
         /// <param name="savePath">保存路径</param>  
-        public NewMultiThreadDownload(int threahNum, string[] fileUrl, string savePath,int CID, int NowDurls,BilibiliPInfo PInfo)
+        public NewMultiThreadDownload(int threadNum, string[] fileUrl, string savePath,int CID, int NowDurls,BilibiliPInfo PInfo)
         {
             Pinfo = PInfo;
             // Durls is indexed with NowPlayDurls - 1 later on, so a value of 0 would give index
@@ -142,11 +142,11 @@ namespace Common
             this.CID = CID;
             // The caller's thread count is always overwritten with 0. The real chunk count is
             // worked out per range in DownloadSingleFile.
-            threahNum = 0;   //强制修改，不给用户修改权限
+            threadNum = 0;   //强制修改，不给用户修改权限
             // This is a process-wide setting. It affects every HttpWebRequest in the application,
             // not only this download.
             System.Net.ServicePointManager.DefaultConnectionLimit = 1024; //连接限制暂时改为一次性最大连接1024个，由于非异步说一个连接就无法继续执行了，所以要改大一些，但是同时增加会增加系统CPU的负担
-            this.threadNum = threahNum;
+            this.threadNum = threadNum;
             this.fileUrls = fileUrl;
             this.savePath = savePath;
         }
@@ -234,7 +234,7 @@ namespace Common
                     firstAnswer = false;
                 } catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                     continue;
                 }
             }
@@ -284,15 +284,15 @@ namespace Common
                             // value is where the next part starts, and DownloadSingleFile
                             // subtracts 1 from each chunk end to turn it into an inclusive Range
                             // end.
-                            long everageSize = fileSize / oldFileSplitNums;
+                            long averageSize = fileSize / oldFileSplitNums;
                             long remainSize = fileSize % oldFileSplitNums;
                             List<long> sizes = new List<long>();
-                            sizes.Add(i * everageSize);
+                            sizes.Add(i * averageSize);
 
                             if (remainSize != 0 && oldFileSplitNums - 1 == i)
-                                sizes.Add(i * (everageSize) + (everageSize) + remainSize);
+                                sizes.Add(i * (averageSize) + (averageSize) + remainSize);
                             else
-                                sizes.Add(i * (everageSize) + (everageSize));
+                                sizes.Add(i * (averageSize) + (averageSize));
                             averages = new long[] { sizes[0], sizes[1]};
 
 
@@ -409,7 +409,7 @@ namespace Common
                     ranges.Add(i * chunkSize + chunkSize + remainder -1 + averages[0]);
                 else
                     ranges.Add(i * chunkSize + chunkSize -1 + averages[0]);
-                long[] range2 = new long[] { ranges[0], ranges[1] };
+                long[] chunkRange = new long[] { ranges[0], ranges[1] };
 
 
                 string tempPath;
@@ -421,7 +421,7 @@ namespace Common
                 runningChunks++;
                 // Each call is synchronous, so the chunks of a range are fetched one after
                 // another.
-                RequestChunk(range2, tempPath);
+                RequestChunk(chunkRange, tempPath);
             }
         }
         private void RequestChunk(long[] range,string target)
