@@ -916,7 +916,7 @@ namespace Control
                         if (MaxDurls == 0)
                             SetProgress(Convert.ToDouble(Progress));
                         else
-                            SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                            SetProgress((100.0 / MaxDurls) * (Now - 1) + (100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100));
                         ShowPaused();
                         SetLog("  (已暂停)");
                     });
@@ -956,7 +956,7 @@ namespace Control
                             if (MaxDurls == 0)
                                 SetProgress(Convert.ToDouble(Progress));
                             else
-                                SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                                SetProgress((100.0 / MaxDurls) * (Now - 1) + (100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100));
                             // Updated only when FileSize is known, so the first tick with a size
                             // reports the whole downloaded amount as one second's speed.
                             LastLength = NowLength;
@@ -1006,7 +1006,7 @@ namespace Control
                             if (MaxDurls == 0)
                                 SetProgress(Convert.ToDouble(Progress));
                             else
-                                SetProgress((100.0 / MaxDurls) * (Now - 1) + Convert.ToDouble((100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100)));
+                                SetProgress((100.0 / MaxDurls) * (Now - 1) + (100.0 / MaxDurls) * (Convert.ToDouble(Progress) / 100));
                             if (this.isPause)
                             {
                                 (this.Controls.Find("暂停图标", true)[0] as DSkinPictureBox).Image = Properties.Resources.p;
@@ -1049,7 +1049,7 @@ namespace Control
                     }
                     catch (Exception e)
                     {
-                        this.SetLog(string.Format("发生错误,错误原因{0}", e.Message.ToString()));
+                        this.SetLog(string.Format("发生错误,错误原因{0}", e.Message));
                     }
                 });
                 Invoke(I);
@@ -1120,12 +1120,12 @@ namespace Control
             {
                 tmpSpeed.RemoveAt(0);
             }
-            double q = 0;
-            foreach (double du in tmpSpeed)
+            double sum = 0;
+            foreach (double sample in tmpSpeed)
             {
-                q += du;
+                sum += sample;
             }
-            return q / tmpSpeed.Count;
+            return sum / tmpSpeed.Count;
         }
 
         #endregion
