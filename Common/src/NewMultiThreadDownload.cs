@@ -258,14 +258,14 @@ namespace Common
                 // This splits the file into parts of at most DDurlsLength MiB each. For example,
                 // 50 MiB with DDurlsLength 20 gives 50/20 = 2.5, truncated to 2, plus 1, so 3
                 // parts.
-                int oldFileSplitNums = (int)(fileSize / (PubliConfig.DDurlsLength * 1024.00 * 1024.00)) + 1;
+                int partCount = (int)(fileSize / (PubliConfig.DDurlsLength * 1024.00 * 1024.00)) + 1;
                 string base_path = Application.StartupPath + @"\TempVideos";
                 if (!Directory.Exists(base_path)) Directory.CreateDirectory(base_path);
                 // This local list shadows the field. DownloadSingleFile clears and refills the
                 // field, not this list of part files.
                 List<string> FileNeedDelete = new List<string>();
                 string fullPath = "";
-                for (int i = 0; i < oldFileSplitNums; i++)
+                for (int i = 0; i < partCount; i++)
                 {
                     int ErrorTryNum = 0;
                     while (true)
@@ -284,12 +284,12 @@ namespace Common
                             // value is where the next part starts, and DownloadSingleFile
                             // subtracts 1 from each chunk end to turn it into an inclusive Range
                             // end.
-                            long averageSize = fileSize / oldFileSplitNums;
-                            long remainSize = fileSize % oldFileSplitNums;
+                            long averageSize = fileSize / partCount;
+                            long remainSize = fileSize % partCount;
                             List<long> sizes = new List<long>();
                             sizes.Add(i * averageSize);
 
-                            if (remainSize != 0 && oldFileSplitNums - 1 == i)
+                            if (remainSize != 0 && partCount - 1 == i)
                                 sizes.Add(i * (averageSize) + (averageSize) + remainSize);
                             else
                                 sizes.Add(i * (averageSize) + (averageSize));
